@@ -1,0 +1,1045 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.Linq;
+using System.Net;
+using System.Text;
+using Griffin.Net.Protocols.Http.Messages;
+using PdfSharp.Pdf;
+using PdfSharp.Drawing;
+
+
+namespace UrbiUpComponent.Scanner
+    {
+    class UtilSalvataggio
+        {
+        private String cartellaImmaginiCorrente;
+        private ParameterCollection parametriHttpIn;        
+        private const string fileConfigurazioneScanner = "configScanner.ini";
+
+        public UtilSalvataggio(String cartellaImmaginiCorrente, ParameterCollection parametriHttpIn)
+        {
+            CartellaImmaginiCorrente = cartellaImmaginiCorrente;
+            this.parametriHttpIn = parametriHttpIn;
+        }
+
+        public String CartellaImmaginiCorrente
+        {
+            get { return cartellaImmaginiCorrente; }
+            set { cartellaImmaginiCorrente = value; }
+        }
+        
+        
+
+        public void SalvataggioDoc(String memoryPolicy, List<List<String>> listaListePathImg, List<String> listaPathImg, List<List<Image>> listaListeImg, List<Image> listaImmagini, List<String> listaProto, String qualitaIn, String formatoIn)
+        {
+            try
+            {
+                Console.WriteLine("parametri: " + parametriHttpIn);
+                String filename = ((Parameter)parametriHttpIn.Get("filename")).Value;
+                String mime = ((Parameter)parametriHttpIn.Get("mime")).Value;
+                String quality = ((Parameter)parametriHttpIn.Get("quality")).Value;
+                String creationMode = ((Parameter)parametriHttpIn.Get("creation_mode")).Value;
+
+                String tipoDocumento = ((Parameter)parametriHttpIn.Get("classe_documentale")).Value;
+
+                // With the interface shown, the user's choices override the request values and the
+                // options file is never read.
+                if (((Parameter)parametriHttpIn.Get("view_interface")).Value.Equals("S"))
+                {
+                    mime = formatoIn;
+                    quality = qualitaIn;
+                }
+                else
+                {
+                    //carico dal file opzioni
+                    OpzioniScannerContainer opzCont = new OpzioniScannerContainer();
+                    opzCont.caricaOpzioniScanner(fileConfigurazioneScanner);
+
+                    Console.WriteLine("mime da parametro: " + mime);
+                    Console.WriteLine("quality da parametro: " + quality);
+                    Console.WriteLine("mime da opzioni caricate: " + opzCont.Formato);
+                    Console.WriteLine("quality da opzioni caricate: " + opzCont.Qualita);
+
+                    // An empty request value falls back to the options file. If the file value is
+                    // also empty the request value stays empty, and then no save branch runs for
+                    // mime.
+                    if (mime.Equals(""))
+                    {
+                        if (!opzCont.Formato.Equals(""))
+                        {
+                            mime = opzCont.Formato;
+                        }
+                    }
+
+                    if (quality.Equals(""))
+                    {
+                        if (!opzCont.Qualita.Equals(""))
+                        {
+                            quality = opzCont.Qualita;
+                        }
+                    }
+                }
+
+                List<String> pathFinaleImmagini = new List<String>();
+
+                //aggiungo lista immagini corrente alla lista di liste o di nomi
+                if (memoryPolicy.Equals("disk"))
+                {
+                    listaListePathImg.Add(listaPathImg);
+                }
+                else
+                {
+                    listaListeImg.Add(listaImmagini);
+                }
+
+                // Default output path, used only when the chosen mime matches none of the branches
+                // below; each branch rebuilds the path per document.
+                String pathImmInUscita = CartellaImmaginiCorrente + "\\" + filename;
+
+                if ((string.Equals(mime, "tiff", StringComparison.OrdinalIgnoreCase)))
+                {
+                    //salva TIFF
+                    if (memoryPolicy.Equals("disk"))
+                    {
+                        int k = 0;
+                        foreach (List<String> listaPathImg2 in listaListePathImg)
+                        {
+                            //nel caso di proto a runtime non importa del mismatch
+                            if (listaProto.Count > 0 && !listaProto.ElementAt(k).Equals(""))
+                            {
+                                pathImmInUscita = CartellaImmaginiCorrente + "\\" + listaProto.ElementAt(k) + "." + mime;
+                            }
+                            else
+                            {
+                                pathImmInUscita = CartellaImmaginiCorrente + "\\" + filename + "_" + k + "." + mime;
+                            }
+                            // Throws IOException if the built path resolves outside the current
+                            // image folder, as can happen when a protocol name or filename holds
+                            // ".." or a rooted path.
+                            verificaPercorsoInCartella(pathImmInUscita);
+                            // Convert.ToInt64 throws FormatException on an empty or non-numeric
+                            // quality, which happens when neither the request nor the options file
+                            // supplies a value.
+                            SaveAsTiffDisk(listaPathImg2, pathImmInUscita, Convert.ToInt64(quality));
+                            pathFinaleImmagini.Add(pathImmInUscita);
+                            k += 1;
+                        }
+                    }
+                    else
+                    {
+
+                        int k = 0;
+                        foreach (List<Image> listaImmagini2 in listaListeImg)
+                        {
+                            //nel caso di proto a runtime non importa del mismatch
+                            if (listaProto.Count > 0 && !(listaProto.ElementAt(k)).Equals(""))
+                            {
+                                pathImmInUscita = CartellaImmaginiCorrente + "\\" + listaProto.ElementAt(k) + "." + mime;
+                            }
+                            else
+                            {
+                                pathImmInUscita = CartellaImmaginiCorrente + "\\" + filename + "_" + k + "." + mime;
+                            }
+
+                            verificaPercorsoInCartella(pathImmInUscita);
+                            SaveAsTiff(listaImmagini2, pathImmInUscita, Convert.ToInt64(quality));
+                            pathFinaleImmagini.Add(pathImmInUscita);
+                            k += 1;
+                        }
+                    }
+
+
+                }
+                else if ((string.Equals(mime, "pdf", StringComparison.OrdinalIgnoreCase)))
+                    {
+
+                    //salva PDF
+                    if (memoryPolicy.Equals("disk"))
+                    {
+                        int k = 0;
+                        foreach (List<String> listaPathImg2 in listaListePathImg)
+                        {
+                            //nel caso di proto a runtime non importa del mismatch
+                            if (listaProto.Count > 0 && !listaProto.ElementAt(k).Equals(""))
+                            {
+                                pathImmInUscita = CartellaImmaginiCorrente + "\\" + listaProto.ElementAt(k) + "." + mime;
+                            }
+                            else
+                            {
+                                pathImmInUscita = CartellaImmaginiCorrente + "\\" + filename + "_" + k + "." + mime;
+                            }
+
+                            verificaPercorsoInCartella(pathImmInUscita);
+                            SaveAsPdfDisk(listaPathImg2, pathImmInUscita, Convert.ToInt64(quality));
+                            pathFinaleImmagini.Add(pathImmInUscita);
+                            k += 1;
+                        }
+                    }
+                    else
+                    {
+
+                    int k = 0;
+                    foreach (List<Image> listaImmagini2 in listaListeImg)
+                    {
+                        if (listaProto.Count > 0 && !listaProto.ElementAt(k).Equals(""))
+                        {
+                            pathImmInUscita = CartellaImmaginiCorrente + "\\" + listaProto.ElementAt(k) + "." + mime;
+                        }
+                        else
+                        {
+                            pathImmInUscita = CartellaImmaginiCorrente + "\\" + filename + "_" + k + "." + mime;
+                        }
+                        
+
+                        verificaPercorsoInCartella(pathImmInUscita);
+                        SaveAsPdf(listaImmagini2, pathImmInUscita, Convert.ToInt64(quality));
+                        pathFinaleImmagini.Add(pathImmInUscita);
+                        k += 1;
+                        }
+                    }
+
+
+                    }
+                else if (mime.Equals("pdfa"))
+                {
+                    //salva PDFA
+                    int k = 0;
+                    foreach (List<Image> listaImmagini2 in listaListeImg)
+                    {
+                        //nel caso di proto a runtime non importa del mismatch
+                        if (listaProto.Count > 0 && !listaProto.ElementAt(k).Equals(""))
+                        {
+                            pathImmInUscita = CartellaImmaginiCorrente + "\\" + listaProto.ElementAt(k) + "." + mime;
+                        }
+                        else
+                        {
+                            pathImmInUscita = CartellaImmaginiCorrente + "\\" + filename + "_" + k + "." + mime;
+                        }
+
+                        verificaPercorsoInCartella(pathImmInUscita);
+                        // SaveAsPdfA writes nothing, so the path added next may point to a file
+                        // that does not exist when it is uploaded.
+                        SaveAsPdfA(listaImmagini2, pathImmInUscita);
+                        pathFinaleImmagini.Add(pathImmInUscita);
+                        k += 1;
+                    }
+                }
+
+
+                // Temporary mode always goes through the batch upload. Final mode uses the
+                // single-document upload only when exactly one file was produced.
+                if (creationMode.Equals("temp"))
+                {
+                    inviaScansioneOldZscanner(pathFinaleImmagini, listaProto, tipoDocumento);
+                }
+                else
+                {
+                    // With zero files (for example an unrecognised mime) the multi-document path
+                    // runs with an empty list and still fires the callback.
+                    if (pathFinaleImmagini.Count == 1)
+                    {
+                        inviaScansioneToDocumentale(pathFinaleImmagini.First(), tipoDocumento);
+                    }
+                    else
+                    {
+                        inviaScansioneToDocumentaleMultiDoc(pathFinaleImmagini, tipoDocumento);
+                    }
+                }
+
+
+                // Source page files are deleted only after upload succeeds. On any exception they
+                // remain on disk, because the catch rethrows before this point.
+                if (memoryPolicy.Equals("disk"))
+                {
+                    //ora che non ci sono piu usi le cancello
+                    foreach (List<string> listafiles in listaListePathImg)
+                    {
+                        foreach (string f in listafiles)
+                        {
+                            Utils.cancellaFile(f);
+                        }
+                    }
+                }
+            }
+            catch(Exception ex)
+            {                
+                Console.WriteLine(ex.StackTrace);
+                Utils.scriviLog("Eccezione durante il salvataggio dell'acquisizione: " + ex.Message);
+                Utils.scriviLog("Stack trace: " + ex.StackTrace);
+                // throw ex resets the stack trace seen by callers; the original trace survives
+                // only in the log written above.
+                throw ex;
+            }
+        }
+
+        /// <summary>
+        /// Builds a multi-page TIFF from in-memory images. The first image acts as the container
+        /// and every other image is appended to it as a page. imgList must not be empty.
+        /// </summary>
+        private void SaveAsTiff(List<Image> imgList, String pathSaveImg, long localQuality)
+        {
+            //prepare parameters
+            System.Drawing.Imaging.Encoder encoder = System.Drawing.Imaging.Encoder.SaveFlag;
+            System.Drawing.Imaging.Encoder encoder2 = System.Drawing.Imaging.Encoder.Quality;
+            System.Drawing.Imaging.ImageCodecInfo info = GetEncoder(System.Drawing.Imaging.ImageFormat.Tiff);
+            System.Drawing.Imaging.EncoderParameters parameters = new System.Drawing.Imaging.EncoderParameters(2);
+
+            // MultiFrame on the first Save opens a multi-frame file that SaveAdd can extend.
+            // Without it the file holds only the first page.
+            parameters.Param[0] =
+               new System.Drawing.Imaging.EncoderParameter(encoder, (long)System.Drawing.Imaging.EncoderValue.MultiFrame);
+            parameters.Param[1] = new System.Drawing.Imaging.EncoderParameter(encoder2, localQuality);
+
+            //lets do it
+            Bitmap bitmap1 = (Bitmap)imgList.ElementAt(0);
+            bitmap1.Save(pathSaveImg, info, parameters);
+
+            //change parameters (in the encoder its saveflag now)
+            parameters.Param[0] = new
+            System.Drawing.Imaging.EncoderParameter(encoder, (long)System.Drawing.Imaging.EncoderValue.FrameDimensionPage);
+            parameters.Param[1] = new System.Drawing.Imaging.EncoderParameter(encoder2, localQuality);
+
+            // The loop starts at 1 because image 0 already holds frame 0.
+            for(int j = 1; j < imgList.Count; j++)
+            {
+                //add the rest of the files
+                Bitmap bitmap4 = (Bitmap)imgList.ElementAt(j);
+                bitmap1.SaveAdd(bitmap4, parameters);
+            }
+
+            // Flush closes the multi-frame file. Without it the file stays locked and incomplete.
+            parameters.Param[0] = new System.Drawing.Imaging.EncoderParameter(encoder, (long)System.Drawing.Imaging.EncoderValue.Flush);
+
+            // The in-memory images are not disposed here; the caller keeps ownership of them.
+            bitmap1.SaveAdd(parameters);
+        }
+
+        /// <summary>
+        /// Each image is re-encoded as a JPEG at localQuality, and then drawn stretched to fill one
+        /// default-size PDF page, so the aspect ratio is not kept.
+        /// </summary>
+        private void SaveAsPdf(List<Image> imgList, String pathSaveImg, long localQuality)
+        {
+            System.Drawing.Imaging.ImageCodecInfo jpgInfo = GetEncoder(System.Drawing.Imaging.ImageFormat.Jpeg);
+            System.Drawing.Imaging.Encoder myEncoder = System.Drawing.Imaging.Encoder.Quality;
+            System.Drawing.Imaging.EncoderParameters myEncoderParameters = new System.Drawing.Imaging.EncoderParameters(1);
+            EncoderParameter myEncoderParameter = new EncoderParameter(myEncoder, localQuality);
+            myEncoderParameters.Param[0] = myEncoderParameter;
+
+            //create an empty list of each individual jpg image
+            string[] tablePage = new string[imgList.Count];//tablePage size=imgList.Count
+
+            using (PdfDocument document = new PdfDocument())
+            {
+                int k = 0;
+
+                foreach (Image img in imgList)
+                {
+                    // add a new page to the document
+                    PdfPage page = document.AddPage();
+
+                    // Intermediate names repeat for every document (immagine_0.jpg and so on), so
+                    // successive documents overwrite each other's temporary JPEGs, and saves must
+                    // not run in parallel in the same folder.
+                    string filename = CartellaImmaginiCorrente + "\\immagine_" + k + ".jpg";
+
+                    //save jpg within the list
+                    img.Save(filename, jpgInfo, myEncoderParameters);
+                    // The PDF reads the JPEG back from disk, so it must be saved and closed before
+                    // this call.
+                    XImage tmp = XImage.FromFile(filename);
+
+                    // get an XGraphics object for drawing
+                    XGraphics gfx = XGraphics.FromPdfPage(page);
+                    gfx.DrawImage(tmp, 0, 0, (double)page.Width, (double)page.Height);
+
+                    // The source image is disposed here, so the caller's in-memory list can no
+                    // longer be used after this method returns.
+                    img.Dispose();
+                    tmp.Dispose();
+
+                    tablePage[k] = filename;
+
+                    k += 1;
+                }
+
+                // The JPEGs are deleted only after the PDF is saved, because PdfSharp may still
+                // read image data while saving.
+                document.Save(pathSaveImg);
+            }
+
+            //after savenig the pdf, delete all the "cache" images named like: immagine_k.jpg
+            foreach (string del in tablePage)
+            {
+                Utils.cancellaFile(del);
+            }
+            }
+
+        private void SaveAsPdfA(List<Image> imgList, String pathSaveImg)
+        {
+        }
+
+        /// <summary>
+        /// The disk variant of SaveAsTiff loads each page from its path. Every appended page is
+        /// disposed right after SaveAdd so its file is not kept locked, and the later deletion of
+        /// the source files depends on this.
+        /// </summary>
+        private void SaveAsTiffDisk(List<String> imgList, String pathSaveImg, long localQuality)
+        {
+            Console.WriteLine("localQuality: " + localQuality);
+
+            //prepare parameters
+            System.Drawing.Imaging.Encoder encoder = System.Drawing.Imaging.Encoder.SaveFlag;
+            System.Drawing.Imaging.Encoder encoder2 = System.Drawing.Imaging.Encoder.Quality;
+            System.Drawing.Imaging.ImageCodecInfo info = GetEncoder(System.Drawing.Imaging.ImageFormat.Tiff);
+            System.Drawing.Imaging.EncoderParameters parameters = new System.Drawing.Imaging.EncoderParameters(2);
+
+            parameters.Param[0] =
+               new System.Drawing.Imaging.EncoderParameter(encoder, (long)System.Drawing.Imaging.EncoderValue.MultiFrame);
+            parameters.Param[1] = new System.Drawing.Imaging.EncoderParameter(encoder2, localQuality);
+
+            //lets do it
+            Bitmap bitmap1 = (Bitmap)Image.FromFile(imgList.ElementAt(0));
+            bitmap1.Save(pathSaveImg, info, parameters);
+
+            //change parameters (in the encoder its saveflag now)
+            parameters.Param[0] = new
+            System.Drawing.Imaging.EncoderParameter(encoder, (long)System.Drawing.Imaging.EncoderValue.FrameDimensionPage);
+            parameters.Param[1] = new System.Drawing.Imaging.EncoderParameter(encoder2, localQuality);
+
+            for (int j = 1; j < imgList.Count; j++)
+            {
+                //add the rest of the files
+                Bitmap bitmap4 = (Bitmap)Image.FromFile(imgList.ElementAt(j));
+                bitmap1.SaveAdd(bitmap4, parameters);
+                bitmap4.Dispose();
+            }
+
+            parameters.Param[0] = new System.Drawing.Imaging.EncoderParameter(encoder, (long)System.Drawing.Imaging.EncoderValue.Flush);
+
+            bitmap1.SaveAdd(parameters);
+            // Disposing after Flush releases both the output TIFF and the first source file.
+            bitmap1.Dispose();
+        }
+
+        /// <summary>
+        /// Same as SaveAsPdf, except that each page is loaded from a path and disposed after
+        /// drawing, which releases the lock on the source file before it is deleted.
+        /// </summary>
+        private void SaveAsPdfDisk(List<String> imgList, String pathSaveImg, long localQuality)
+            {
+            Utils.scriviLog("Salvataggio PDF");
+            
+            System.Drawing.Imaging.ImageCodecInfo jpgInfo = GetEncoder(System.Drawing.Imaging.ImageFormat.Jpeg);
+            System.Drawing.Imaging.Encoder myEncoder = System.Drawing.Imaging.Encoder.Quality;
+            System.Drawing.Imaging.EncoderParameters myEncoderParameters = new System.Drawing.Imaging.EncoderParameters(1);
+            EncoderParameter myEncoderParameter = new EncoderParameter(myEncoder, localQuality);
+            myEncoderParameters.Param[0] = myEncoderParameter;
+
+            //create an empty list of each individual image
+            string[] tablePage = new string[imgList.Count];//tablePage size=imgList.Count    
+
+            using (PdfDocument document = new PdfDocument())
+            {
+                int k = 0;
+
+                foreach (String imgPath in imgList)
+                {
+                    Image img = Image.FromFile(imgPath);
+                    // add a new page to the document
+                    PdfPage page = document.AddPage();
+
+                    string filename = CartellaImmaginiCorrente + "\\immagine_" + k + ".jpg";
+
+                    //save jpg within the list
+                    img.Save(filename, jpgInfo, myEncoderParameters);
+                    XImage tmp = XImage.FromFile(filename);
+
+                    // get an XGraphics object for drawing
+                    XGraphics gfx = XGraphics.FromPdfPage(page);
+                    gfx.DrawImage(tmp, 0, 0, (double)page.Width, (double)page.Height);
+
+                    img.Dispose();
+                    tmp.Dispose();
+
+                    tablePage[k] = filename;
+
+                    k += 1;
+                }
+                Utils.scriviLog("procedo al salvataggio");
+                document.Save(pathSaveImg);
+            }
+
+            //after savenig the pdf, delete all the "cache" images named like: immagine_k.jpg
+            foreach (string del in tablePage)
+            {
+                Utils.cancellaFile(del);
+            }
+            }
+
+        /// <summary>
+        /// The trailing separator keeps a sibling folder such as "scan2" from passing the prefix
+        /// check for "scan". Comparison ignores case, as Windows paths do.
+        /// </summary>
+        private void verificaPercorsoInCartella(String percorso)
+        {
+            String cartella = Path.GetFullPath(CartellaImmaginiCorrente + "\\");
+            String completo = Path.GetFullPath(percorso);
+            if (!completo.StartsWith(cartella, StringComparison.OrdinalIgnoreCase))
+            {
+                throw new IOException("Percorso di salvataggio non valido: " + percorso);
+            }
+        }
+
+        /// <summary>
+        /// Codecs are looked up among the decoders. This works because the built-in GDI+ formats
+        /// register both a decoder and an encoder with the same FormatID. Returns null if none
+        /// matches, and Save would then fail.
+        /// </summary>
+        private ImageCodecInfo GetEncoder(ImageFormat format)
+        {
+            foreach (ImageCodecInfo codec in ImageCodecInfo.GetImageDecoders())
+            {
+                if (codec.FormatID == format.Guid)
+                {
+                    return codec;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Final upload of a single document. The server returns the header and version
+        /// identifiers, which invioImmagine passes to the page callback.
+        /// </summary>
+        private void inviaScansioneToDocumentale(String pathFileImg, String tipoDocumento)
+        {
+            try
+            {
+                FormPrincipale.padeditDocum padeditDocMemorizza = new FormPrincipale.padeditDocum();
+                padeditDocMemorizza.login = ((Parameter)parametriHttpIn.Get("login")).Value;
+                padeditDocMemorizza.callback = ((Parameter)parametriHttpIn.Get("callback")).Value;
+                padeditDocMemorizza.host = ((Parameter)parametriHttpIn.Get("host")).Value;
+                padeditDocMemorizza.archivio = ((Parameter)parametriHttpIn.Get("archivio")).Value;
+                
+                ParametriInvioAdUrbi pi = new ParametriInvioAdUrbi();
+                pi.host = padeditDocMemorizza.host;
+                pi.login = padeditDocMemorizza.login;
+                pi.Modulo = "PADSCAN";
+                pi.nomeCampoFile = "inputDoc";
+                pi.funzione = "../main/xapicore.sto";
+
+                pi.parametriGet = new List<KeyValuePair<string, string>>();
+                pi.parametriGet.Add(new KeyValuePair<string, string>("REQUEST_FUNCTION", "UrbiCallGEN"));
+                pi.parametriGet.Add(new KeyValuePair<string, string>("DOCORE_CALL", "INSERT"));
+                pi.parametriGet.Add(new KeyValuePair<string, string>("DOCORE_archivio", padeditDocMemorizza.archivio));
+                pi.parametriGet.Add(new KeyValuePair<string, string>("DOCORE_tipodoc", tipoDocumento));
+
+                invioImmagine(pathFileImg, pi, "scan", padeditDocMemorizza.callback, parametriHttpIn);
+            }
+            catch(Exception ex)
+            {
+                throw ex;
+            }
+        }
+
+        /// <summary>
+        /// Final upload of several documents, one request per file. Connection data comes from the
+        /// original request, not from parametriHttpIn.
+        /// </summary>
+        private void inviaScansioneToDocumentaleMultiDoc(List<String> listaPath, String tipoDocumento)
+        {
+            FinestraAvanzamento finestraavanzamento = new FinestraAvanzamento();
+            finestraavanzamento.startThread();
+            finestraavanzamento.impostaMassimo(1, "Attendere. Caricamento documenti in corso...");
+            
+            String tipologia = "scan";
+            int indiceDocumenti = 0;
+
+            FormPrincipale.padeditDocum padeditDocMemorizza = new FormPrincipale.padeditDocum();
+            FormPrincipale.padeditDocum padeditDocRichiesta = new FormPrincipale.padeditDocum();
+            
+            // Static state on FormPrincipale; it must already be set by the request that started
+            // the scan.
+            ParameterCollection paramC = (ParameterCollection)FormPrincipale.richiestaOriginale.QueryString;
+            padeditDocRichiesta.login = ((Parameter)paramC.Get("login")).Value;
+            padeditDocRichiesta.callback = ((Parameter)paramC.Get("callback")).Value;
+            padeditDocRichiesta.host = ((Parameter)paramC.Get("host")).Value;
+            padeditDocRichiesta.archivio = ((Parameter)paramC.Get("archivio")).Value;
+
+            // Stops at the first failing file. Files uploaded before it stay on the server and no
+            // callback is fired.
+            foreach (String fullname in listaPath)
+            {
+                ParametriInvioAdUrbi pi = new ParametriInvioAdUrbi();
+                pi.host = padeditDocRichiesta.host;
+                pi.login = padeditDocRichiesta.login;
+                pi.Modulo = "PADSCAN";
+                pi.nomeCampoFile = "inputDoc";
+                pi.funzione = "../main/xapicore.sto";
+
+                pi.parametriGet = new List<KeyValuePair<string, string>>();
+                pi.parametriGet.Add(new KeyValuePair<string, string>("REQUEST_FUNCTION", "UrbiCallGEN"));
+                pi.parametriGet.Add(new KeyValuePair<string, string>("DOCORE_CALL", "INSERT"));
+                pi.parametriGet.Add(new KeyValuePair<string, string>("DOCORE_archivio", padeditDocRichiesta.archivio));
+                pi.parametriGet.Add(new KeyValuePair<string, string>("DOCORE_tipodoc", tipoDocumento));
+
+                pi.file = new FileInfo(fullname);
+
+                HttpWebResponse response = null;
+                try
+                {
+                    response = ConnessioniUrbi.inviaFile(pi);
+                    if (response != null)
+                    {
+                        //E' un application/xml... Inizializzo le variabili per recuperare i valori di ritorno 
+                        if (response.StatusCode == HttpStatusCode.OK)
+                        {
+                            Boolean errore = false;
+                            String err = "";
+                            String errDettagli = "";
+                            String message = "";
+                            List<String> tagsRitorno = new List<String>();
+                            Dictionary<string, List<string>> datiDaRitorno = new Dictionary<string, List<string>>();
+                            List<string> attributiRec = new List<string>();
+                            attributiRec.Add("testata_out");
+                            attributiRec.Add("versione_out");
+                            
+                            if (tipologia == "scan")
+                            {
+                                tagsRitorno.Add("error");
+                                tagsRitorno.Add("errore");
+
+                                // Returns false when the XML holds an error or errore tag; message
+                                // then carries the server's text.
+                                if (ConnessioniUrbi.getTagsFromXMLResponse(response, attributiRec, out datiDaRitorno, out message, tagsRitorno))
+                                {
+                                    String testata_out = datiDaRitorno["testata_out"].ElementAt(0);
+                                    String versione_out = datiDaRitorno["versione_out"].ElementAt(0);
+
+                                    //il padeditdocMemorizza riceve i valori di risposta da utilizzare nel callback
+                                    if (indiceDocumenti == 0)
+                                    {
+                                        padeditDocMemorizza.testata = testata_out;
+                                        padeditDocMemorizza.versione = versione_out;
+                                    }
+                                    else
+                                    {
+                                        // Identifiers are joined with "|" in upload order.
+                                        // Example: headers 10 and 11 give "10|11", and the same
+                                        // happens for versions.
+                                        padeditDocMemorizza.testata = padeditDocMemorizza.testata + "|" + testata_out;
+                                        padeditDocMemorizza.versione = padeditDocMemorizza.versione + "|" + versione_out;
+                                    }
+                                }
+                                else
+                                {
+                                    errore = true;
+                                    err = message;
+                                    errDettagli = tipologia.ToUpper() + ":   Errore funzione chiusura" + tipologia.ToLower() + "/errore riportato nell'XML di risposta. " + message;
+                                }
+                            }
+
+                            //tutte devono terminare con un errore in uscita
+                            if (errore)
+                            {
+                                if (Utils.scriviFileLog)
+                                {
+                                    Utils.scriviLog(errDettagli);
+                                }
+                                finestraavanzamento.stopThread();
+                                throw new Exception(err);
+                            }
+                        }
+                        else
+                        {
+                            if (Utils.scriviFileLog)
+                            {
+                                Utils.scriviLog(tipologia.ToUpper() + ":   Errore funzione chiusura" + tipologia.ToLower() + "/elaborazione risposta HTTP. "
+                                + response.StatusCode.ToString() + " - " + response.ResponseUri);
+                            }
+
+                            finestraavanzamento.stopThread();
+                            throw new Exception("Errore nella conferma del caricamento!");
+                        }
+                    }
+                }
+                catch (Exception e)
+                {
+                    //eccezioni tipiche
+                    string messaggio;
+                    // Classification relies only on the exception text; a 401 status surfaces from
+                    // the web request as a message that contains "401".
+                    if (e.Message.Contains("401"))
+                    {
+                        messaggio = "Errore nella risposta del server!\r\n\r\nCredenziali di autenticazione errate!";
+                    }
+                    else if (e.Message.ToUpper().Contains("TIMEOUT"))
+                    {
+                        messaggio = "Errore nella risposta del server!\r\n\r\nTimeout dell'operazione!";
+                    }
+                    else
+                    {
+                        messaggio = "[3] Errore nella risposta del server";
+                    }
+
+                    if (Utils.scriviFileLog)
+                    {
+                        Utils.scriviLog(tipologia.ToUpper() + ":   Errore funzione chiusura" + tipologia.ToLower() + "/elaborazione risposta. " + e.Message + " - " + e.StackTrace);
+                    }
+
+                    finestraavanzamento.stopThread();
+                    throw new Exception(messaggio);
+                }
+                finally
+                {
+                    // Ritorno..
+                    if (response != null)
+                    {
+                        try
+                        {
+                            response.Close();
+                        }
+                        catch (Exception e)
+                        {
+                            if (Utils.scriviFileLog)
+                            {
+                                Utils.scriviLog(tipologia.ToUpper() + ":   Errore funzione chiusura" + tipologia.ToLower() + "/chiusura connessione. " + e.Message + " - " + e.StackTrace);
+                            }
+                        }
+                    }
+                }
+
+                indiceDocumenti += 1;
+            }
+
+            // The callback fires only once, after every file has uploaded successfully.
+            FormPrincipale.determinaCallback(tipologia, padeditDocRichiesta.callback, "", padeditDocMemorizza);
+
+            finestraavanzamento.stopThread();
+        }
+
+        /// <summary>
+        /// Uploads one file and fires the callback for that one document. Failures are rethrown
+        /// with a generic user message after the progress window is closed.
+        /// </summary>
+        private void invioImmagine(String fullname, ParametriInvioAdUrbi p, String tipologia, String callback, ParameterCollection pc)
+        {
+            //apro la finestra informativa
+            FinestraAvanzamento finestraavanzamento = new FinestraAvanzamento();
+            finestraavanzamento.startThread();
+            finestraavanzamento.impostaMassimo(1, "Attendere. Caricamento documento in corso...");
+
+            //creo la connessione e carico il file
+            p.file = new FileInfo(fullname);
+            HttpWebResponse response = null;
+            try
+            {
+                response = ConnessioniUrbi.inviaFile(p);
+                if (response != null)
+                {
+                    // A 200 response can still carry an application-level error in its XML, which
+                    // is checked below.
+                    if (response.StatusCode == HttpStatusCode.OK)
+                    {
+                        Boolean errore = false;
+                        String err = "";
+                        String errDettagli = "";
+                        String message = "";
+                        List<String> tagsRitorno = new List<String>();
+                        Dictionary<string, List<string>> datiDaRitorno = new Dictionary<string, List<string>>();
+                        List<string> attributiRec = new List<string>();
+                        attributiRec.Add("testata_out");
+                        attributiRec.Add("versione_out");
+
+                        if (tipologia == "scan")
+                        {
+                            tagsRitorno.Add("error");
+                            tagsRitorno.Add("errore");
+
+                            if (ConnessioniUrbi.getTagsFromXMLResponse(response, attributiRec, out datiDaRitorno, out message, tagsRitorno))
+                            {
+                                String testata_out = datiDaRitorno["testata_out"].ElementAt(0);
+                                String versione_out = datiDaRitorno["versione_out"].ElementAt(0);
+
+                                FormPrincipale.padeditDocum padeditDocMemorizza = new FormPrincipale.padeditDocum();
+                                padeditDocMemorizza.testata = testata_out;
+                                padeditDocMemorizza.versione = versione_out;
+
+                                FormPrincipale.determinaCallback(tipologia, callback, "", padeditDocMemorizza);
+                            }
+                            else
+                            {
+                                errore = true;
+                                err = message;
+                                errDettagli = tipologia.ToUpper() + ":   Errore funzione chiusura" + tipologia.ToLower() + "/errore riportato nell'XML di risposta. " + message;
+                            }
+                        }
+
+                        //tutte devono terminare con un errore in uscita
+                        if (errore)
+                        {
+                            if (Utils.scriviFileLog)
+                            {
+                                Utils.scriviLog(errDettagli);
+                            }
+                            finestraavanzamento.stopThread();
+                            throw new Exception(err);
+                        }
+                    }
+                    else
+                    {
+                        if (Utils.scriviFileLog)
+                        {
+                            Utils.scriviLog(tipologia.ToUpper() + ":   Errore funzione chiusura" + tipologia.ToLower() + "/elaborazione risposta HTTP. "
+                                + response.StatusCode.ToString() + " - " + response.ResponseUri);
+                        }
+
+                        finestraavanzamento.stopThread();
+                        throw new Exception("Errore nella conferma del caricamento!");
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                //eccezioni tipiche
+                string messaggio;
+                if (e.Message.Contains("401"))
+                {
+                    messaggio = "Errore nella risposta del server!\r\n\r\nCredenziali di autenticazione errate!";
+                }
+                else if (e.Message.ToUpper().Contains("TIMEOUT"))
+                {
+                    messaggio = "Errore nella risposta del server!\r\n\r\nTimeout dell'operazione!";
+                }
+                else
+                {
+                    messaggio = "[4] Errore nella risposta del server";
+                }
+
+                if (Utils.scriviFileLog)
+                {
+                    Utils.scriviLog(tipologia.ToUpper() + ":   Errore funzione chiusura" + tipologia.ToLower() + "/elaborazione risposta. " + e.Message + " - " + e.StackTrace);
+                }
+
+                finestraavanzamento.stopThread();
+                throw new Exception(messaggio);
+            }
+            finally
+            {
+                // Ritorno..
+                if (response != null)
+                {
+                    try
+                    {
+                        response.Close();
+                }
+                    catch (Exception e)
+                    {
+                        if (Utils.scriviFileLog)
+                    {
+                            Utils.scriviLog(tipologia.ToUpper() + ":   Errore funzione chiusura" + tipologia.ToLower() + "/chiusura connessione. " + e.Message + " - " + e.StackTrace);
+                        }
+                    }
+                }
+            }
+
+            finestraavanzamento.stopThread();
+        }
+
+        /// <summary>
+        /// Temporary upload (INSERTTEMP). Document numbers are joined with "§" in upload order;
+        /// example: 5 and 6 give "5§6".
+        /// </summary>
+        private void inviaScansioneOldZscanner(List<String> listaPath, List<String> listaProto, String tipoDocumento)
+        {
+            FinestraAvanzamento finestraavanzamento = new FinestraAvanzamento();
+            finestraavanzamento.startThread();
+            finestraavanzamento.impostaMassimo(1, "Attendere. Caricamento documenti in corso...");
+            
+            String tipologia = "";
+            int indiceDocumenti = 0;
+            // Cover-page protocol mode adds the protocol flags to each request and expects an
+            // STTHREAD value in each response.
+            Boolean serialProto = parametriHttpIn.Get("operative_mode").Value.Equals("multi_document_cover");
+            tipologia = "scanOldZScanner";
+
+            FormPrincipale.padeditDocFisi padeditDocMemorizza = new FormPrincipale.padeditDocFisi();
+            
+            Console.WriteLine("richiestaOriginale: " + FormPrincipale.richiestaOriginale);
+            ParameterCollection paramC = (ParameterCollection)FormPrincipale.richiestaOriginale.QueryString;
+            padeditDocMemorizza.login = ((Parameter)paramC.Get("login")).Value;
+            padeditDocMemorizza.callback = ((Parameter)paramC.Get("callback")).Value;
+            padeditDocMemorizza.host = ((Parameter)paramC.Get("host")).Value;
+
+            String serialProtocol = parametriHttpIn.Get("serial_protocol").Value;
+
+            foreach (String fullname in listaPath)
+            {
+                ParametriInvioAdUrbi pi = new ParametriInvioAdUrbi();
+                pi.host = padeditDocMemorizza.host;
+                pi.login = padeditDocMemorizza.login;
+                pi.Modulo = "PADSCAN";
+                pi.nomeCampoFile = "inputDoc";
+                pi.funzione = "../main/xapicore.sto";
+
+                pi.parametriGet = new List<KeyValuePair<string, string>>();
+                pi.parametriGet.Add(new KeyValuePair<string, string>("REQUEST_FUNCTION", "UrbiCallGEN"));
+                pi.parametriGet.Add(new KeyValuePair<string, string>("DOCORE_CALL", "INSERTTEMP"));
+
+                //usato nel caso di protocollazione
+                if (serialProto)
+                {
+                    pi.parametriGet.Add(new KeyValuePair<string, string>("DOCORE_ISPROTO", "S"));
+                    pi.parametriGet.Add(new KeyValuePair<string, string>("DOCORE_STTHREAD", serialProtocol));
+                }
+
+                pi.file = new FileInfo(fullname);
+
+                HttpWebResponse response = null;
+                try
+                {
+                    response = ConnessioniUrbi.inviaFile(pi);
+                    if (response != null)
+                    {
+                        //E' un application/xml... Inizializzo le variabili per recuperare i valori di ritorno 
+                        if (response.StatusCode == HttpStatusCode.OK)
+                        {
+                            Boolean errore = false;
+                            String err = "";
+                            String errDettagli = "";
+                            String message = "";
+                            List<String> tagsRitorno = new List<String>();
+                            Dictionary<string, List<string>> datiDaRitorno = new Dictionary<string, List<string>>();
+                            List<string> attributiRec = new List<string>();
+                            attributiRec.Add("NumDoc");
+                            
+                            if (serialProto)
+                            {
+                                attributiRec.Add("STTHREAD");
+                            }
+
+                            if (tipologia.Equals("scanOldZScanner"))
+                            {
+                                tagsRitorno.Add("error");
+                                tagsRitorno.Add("errore");
+
+                                if (ConnessioniUrbi.getTagsFromXMLResponse(response, attributiRec, out datiDaRitorno, out message, tagsRitorno))
+                                {
+                                    String NumDoc = datiDaRitorno["NumDoc"].ElementAt(0);
+                                    
+                                    if (serialProto)
+                                    {
+                                        // STTHREAD is read, which throws if the key is missing,
+                                        // but its value is not stored.
+                                        String STTHREAD = datiDaRitorno["STTHREAD"].ElementAt(0);
+                                    }
+                                    
+                                    //il padeditDocMemorizza riceve i valori di risposta da utilizzare nel callback
+                                    if (indiceDocumenti == 0)
+                                    {
+                                        padeditDocMemorizza.NumDoc = NumDoc;
+                                    }
+                                    else
+                                    {
+                                        padeditDocMemorizza.NumDoc = padeditDocMemorizza.NumDoc + "§" + NumDoc;
+                                    }
+                                }
+                                else
+                                {
+                                    errore = true;
+                                    err = message;
+                                    errDettagli = tipologia.ToUpper() + ":   Errore funzione chiusura" + tipologia.ToLower() + "/errore riportato nell'XML di risposta. " + message;
+                                }
+                            }
+                            
+                            //tutte devono terminare con un errore in uscita
+                            if (errore)
+                            {
+                                if (Utils.scriviFileLog)
+                                {
+                                    Utils.scriviLog(errDettagli);
+                                }
+                                finestraavanzamento.stopThread();
+                                throw new Exception(err);
+                            }
+                        }
+                        else
+                        {
+                            if (Utils.scriviFileLog)
+                            {
+                                Utils.scriviLog(tipologia.ToUpper() + ":   Errore funzione chiusura " + tipologia.ToLower() + "/elaborazione risposta HTTP. "
+                                + response.StatusCode.ToString() + " - " + response.ResponseUri);
+                            }
+
+                            finestraavanzamento.stopThread();
+                            throw new Exception("Errore nella conferma del caricamento!");
+                        }
+                    }
+                }
+                catch (Exception e)
+                {
+                    //eccezioni tipiche
+                    string messaggio;
+                    if (e.Message.Contains("401"))
+                    {
+                        messaggio = "Errore nella risposta del server!\r\n\r\nCredenziali di autenticazione errate!";
+                    }
+                    else if (e.Message.ToUpper().Contains("TIMEOUT"))
+                    {
+                        messaggio = "Errore nella risposta del server!\r\n\r\nTimeout dell'operazione!";
+                    }
+                    else
+                    {
+                        messaggio = "[5] Errore nella risposta del server";
+                    }
+
+                    if (Utils.scriviFileLog)
+                    {
+                        Utils.scriviLog(tipologia.ToUpper() + ":   Errore funzione chiusura " + tipologia.ToLower() + "/elaborazione risposta. " + e.Message + " - " + e.StackTrace);
+                    }
+
+                    finestraavanzamento.stopThread();
+                    throw new Exception(messaggio);
+                }
+                finally
+                {
+                    // Ritorno..
+                    if (response != null)
+                    {
+                        try
+                        {
+                            response.Close();
+                        }
+                        catch (Exception e)
+                        {
+                            if (Utils.scriviFileLog)
+                            {
+                                Utils.scriviLog(tipologia.ToUpper() + ":   Errore funzione chiusura " + tipologia.ToLower() + "/chiusura connessione. " + e.Message + " - " + e.StackTrace);
+                            }
+                        }
+                    }
+                }
+
+                indiceDocumenti += 1;
+            }
+
+            FormPrincipale.determinaCallback(tipologia, padeditDocMemorizza.callback, "", padeditDocMemorizza);
+
+            finestraavanzamento.stopThread();
+        }
+
+        /// <summary>
+        /// Deletes the whole image folder recursively, including any files still in it. Any bitmap
+        /// still open on a file there makes the call throw.
+        /// </summary>
+        public void CancellaFileTemporanei()
+        {
+            Directory.Delete(CartellaImmaginiCorrente, true);
+        }
+
+        }
+    }
