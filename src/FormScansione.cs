@@ -257,6 +257,29 @@ namespace UrbiUpComponent
             daOpzioniDriver = false;
         }
 
+        /// <summary>
+        /// Salva la pagina arrivata nella cartella della sessione, la aggiunge alle liste e la
+        /// mostra nell'anteprima come ultima pagina.
+        /// </summary>
+        void _session_DataTransferred(object sender, DataTransferredEventArgs e)
+        {
+            string path = cartellaImmaginiCorrente + "\\img_" + indiceUltimaPagina + ".bmp";
+            using (Image pagina = Image.FromStream(e.GetNativeImageStream()))
+            {
+                pagina.Save(Utils.percorsoNativo(path), ImageFormat.Bmp);
+            }
+            listaPathImg.Add(path);
+            listaPathImgGen.Add(path);
+            indiceUltimaPagina++;
+            txtBoxPagCorrente.Text = indiceUltimaPagina.ConvertToString();
+            txtBoxPagineTotali.Text = indiceUltimaPagina.ConvertToString();
+            if (pictureBox1.Image != null)
+            {
+                pictureBox1.Image.Dispose();
+            }
+            pictureBox1.Image = Image.FromFile(Utils.percorsoNativo(path));
+        }
+
         void _session_TransferError(object sender, TransferErrorEventArgs e)
         {
             PlatformInfo.Current.Log.Info("Got xfer error on thread " + Thread.CurrentThread.ManagedThreadId);
@@ -846,7 +869,7 @@ namespace UrbiUpComponent
                         string path = cartellaImmaginiCorrente + "\\img" + iter + ".bmp";
                         try
                         {
-                            imgIn.Save(path, ImageFormat.Bmp);
+                            imgIn.Save(Utils.percorsoNativo(path), ImageFormat.Bmp);
                         }
                         catch (Exception ex)
                         {
@@ -888,6 +911,11 @@ namespace UrbiUpComponent
                             else
                             {
                                 List<BarCode> codiceABarreValidi = trovaBarcodeValidi(codiciABarre);
+                                // Nessun codice riconosciuto: la pagina si mostra a fine scansione
+                                if (codiceABarreValidi.Count == 0)
+                                {
+                                    pagineErrate.Add(new FileInfo(path));
+                                }
                                 foreach (BarCode codice in codiceABarreValidi)
                                 {
                                     if (codice.Protocollo != null)
@@ -1012,6 +1040,7 @@ namespace UrbiUpComponent
                         imgIn.Dispose();
                         listaPathImg.Add(path);
                         listaPathImgGen.Add(path);
+                        indiceUltimaPagina++;
 
                         /*FINE SALVATAGGIO IMMAGINE*/
                         primoAvvio = false;
@@ -1020,6 +1049,14 @@ namespace UrbiUpComponent
                     {
                         Console.WriteLine("Source disabled on thread {0}.", Thread.CurrentThread.ManagedThreadId);
                         Utils.scriviLog("Source disabled on thread {0}.");
+                        // Le pagine non riconosciute si mostrano prima che il caricamento ne cancelli i file.
+                        if (pagineErrate.Count > 0)
+                        {
+                            using (ScansioniErrate scansioniErrate = new ScansioniErrate(pagineErrate))
+                            {
+                                scansioniErrate.ShowDialog();
+                            }
+                        }
                         // In headless mode the upload starts without asking for confirmation.
                         // Otherwise a No answer reports the callback as failed.
                         if (View_interface.Value.Equals("N") || (TopMostMessageBox.Show("Caricare i documenti acquisiti?", "Avviso", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes))
@@ -1114,7 +1151,7 @@ namespace UrbiUpComponent
             imgTempWs = Image.FromStream(e.GetNativeImageStream());
             try
             {
-                imgTempWs.Save(path, ImageFormat.Bmp);
+                imgTempWs.Save(Utils.percorsoNativo(path), ImageFormat.Bmp);
             }
             catch (Exception ex)
             {
@@ -1219,7 +1256,7 @@ namespace UrbiUpComponent
                     }
                     if (sorgente.Capabilities.CapDuplex.IsSupported)
                     {
-                        if ((Fronteretro).Equals("S") || opzScanner.UseDuplex)
+                        if ((Fronteretro.Value).Equals("S") || opzScanner.UseDuplex)
                         {
                             _twain.CurrentSource.Capabilities.CapDuplexEnabled.SetValue(BoolType.True);
                         }
@@ -1722,7 +1759,7 @@ namespace UrbiUpComponent
                 // The previous image is disposed to release its file before the next page is read
                 // from disk.
                 pictureBox1.Image.Dispose();
-                img = Image.FromFile(listaPathImgGen.ElementAt(indicePaginaVis));
+                img = Image.FromFile(Utils.percorsoNativo(listaPathImgGen.ElementAt(indicePaginaVis)));
             }
             else
             {
@@ -1747,7 +1784,7 @@ namespace UrbiUpComponent
             if (memoryPolicy.Equals("disk"))
             {
                 pictureBox1.Image.Dispose();
-                img = Image.FromFile(listaPathImgGen.ElementAt(indicePaginaVis));
+                img = Image.FromFile(Utils.percorsoNativo(listaPathImgGen.ElementAt(indicePaginaVis)));
             }
             else
             {
@@ -1811,7 +1848,7 @@ namespace UrbiUpComponent
             if (memoryPolicy.Equals("disk"))
             {
                 pictureBox1.Image.Dispose();
-                img = Image.FromFile(listaPathImgGen.ElementAt(indicePaginaVis));
+                img = Image.FromFile(Utils.percorsoNativo(listaPathImgGen.ElementAt(indicePaginaVis)));
             }
             else
             {

@@ -33,7 +33,7 @@ namespace UrbiUpComponent
                 return;
             }
             immagineVisualizzata = 0;
-            pictureBox1.Image = new Bitmap(pagine[0].FullName);
+            pictureBox1.Image = new Bitmap(Utils.percorsoNativo(pagine[0].FullName));
             indietroBtn.Enabled = false;
             if (pagine.Count == 1)
             {
@@ -46,7 +46,7 @@ namespace UrbiUpComponent
             if (immagineVisualizzata < pagine.Count - 1)
             {
                 immagineVisualizzata++;
-                pictureBox1.Image = new Bitmap(pagine[immagineVisualizzata].FullName);
+                pictureBox1.Image = new Bitmap(Utils.percorsoNativo(pagine[immagineVisualizzata].FullName));
                 if (immagineVisualizzata == pagine.Count - 1)
                 {
                     avantiBtn.Enabled = false;
@@ -60,7 +60,7 @@ namespace UrbiUpComponent
             if (immagineVisualizzata > 0)
             {
                 immagineVisualizzata--;
-                pictureBox1.Image = new Bitmap(pagine[immagineVisualizzata].FullName);
+                pictureBox1.Image = new Bitmap(Utils.percorsoNativo(pagine[immagineVisualizzata].FullName));
                 if (immagineVisualizzata == 0)
                 {
                     indietroBtn.Enabled = false;

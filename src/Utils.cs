@@ -632,6 +632,15 @@ namespace UrbiUpComponent
             }
         }
 
+        /// <summary>
+        /// Il percorso con il separatore del sistema, per le chiamate native (GDI+) che non
+        /// accettano la barra rovesciata fuori da Windows
+        /// </summary>
+        public static string percorsoNativo(string percorso)
+        {
+            return percorso.Replace('\\', Path.DirectorySeparatorChar);
+        }
+
         #region REGION CARTELLE
 
         public static string CARTELLA_BASE_UTENTE = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\UrbiUp\\";

@@ -9,7 +9,6 @@ using ZXing;
 using System.Drawing.Imaging;
 using UrbiUpComponent.FontiEsterne;
 using UrbiUpComponent.FontiEsterne.FontiPossibili;
-using BarcodeImaging;
 
 namespace UrbiUpComponent.FontiEsterne
 {

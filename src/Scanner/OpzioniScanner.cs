@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using System.Threading;
 using System.Reflection;
 using System.IO;
+using UrbiUpComponent.utilComponenteLibero;
 
 namespace UrbiUpComponent.Scanner
 {

@@ -18,6 +18,9 @@ namespace UrbiUpComponent.Scanner
         private String cartellaImmaginiCorrente;
         private ParameterCollection parametriHttpIn;        
         private const string fileConfigurazioneScanner = "configScanner.ini";
+        // Pagine di ciascun documento (documenti misti) e protocolli che danno il nome ai documenti
+        private List<int> dimensioniDocumenti = new List<int>();
+        private List<String> protocolli = new List<String>();
 
         public UtilSalvataggio(String cartellaImmaginiCorrente, ParameterCollection parametriHttpIn)
         {
@@ -29,6 +32,62 @@ namespace UrbiUpComponent.Scanner
         {
             get { return cartellaImmaginiCorrente; }
             set { cartellaImmaginiCorrente = value; }
+        }
+
+        /// <summary>
+        /// Numero di pagine di ciascun documento, nell'ordine: "3|2" sono tre pagine e poi due.
+        /// </summary>
+        public void SettaDimensioniDocumenti(string[] lunghezzeDoc)
+        {
+            dimensioniDocumenti = lunghezzeDoc.Select(l => int.Parse(l.Trim())).ToList();
+        }
+
+        /// <summary>
+        /// Registra il protocollo del documento successivo.
+        /// </summary>
+        public void AddPaginaCompleteList(String protocollo)
+        {
+            protocolli.Add(protocollo);
+        }
+
+        /// <summary>
+        /// Imposta il protocollo del documento corrente (l'ultimo registrato).
+        /// </summary>
+        public void ModificaProtocollo(String protocollo)
+        {
+            if (protocolli.Count == 0)
+            {
+                protocolli.Add(protocollo);
+            }
+            else
+            {
+                protocolli[protocolli.Count - 1] = protocollo;
+            }
+        }
+
+        /// <summary>
+        /// Divide le pagine in documenti secondo le dimensioni impostate; le pagine che avanzano
+        /// (o tutte, senza dimensioni) formano l'ultimo documento.
+        /// </summary>
+        private List<List<T>> dividiInDocumenti<T>(List<T> pagine)
+        {
+            List<List<T>> documenti = new List<List<T>>();
+            int inizio = 0;
+            foreach (int lunghezza in dimensioniDocumenti.Where(l => l > 0))
+            {
+                if (inizio >= pagine.Count)
+                {
+                    break;
+                }
+                int numero = Math.Min(lunghezza, pagine.Count - inizio);
+                documenti.Add(pagine.GetRange(inizio, numero));
+                inizio += numero;
+            }
+            if (inizio < pagine.Count || documenti.Count == 0)
+            {
+                documenti.Add(pagine.GetRange(inizio, pagine.Count - inizio));
+            }
+            return documenti;
         }
         
         
@@ -88,11 +147,20 @@ namespace UrbiUpComponent.Scanner
                 //aggiungo lista immagini corrente alla lista di liste o di nomi
                 if (memoryPolicy.Equals("disk"))
                 {
-                    listaListePathImg.Add(listaPathImg);
+                    listaListePathImg.AddRange(dividiInDocumenti(listaPathImg));
                 }
                 else
                 {
-                    listaListeImg.Add(listaImmagini);
+                    listaListeImg.AddRange(dividiInDocumenti(listaImmagini));
+                }
+                // Ogni documento prende il nome dal protocollo registrato per lui, se c'è
+                if (protocolli.Count > 0)
+                {
+                    int numeroDocumenti = memoryPolicy.Equals("disk") ? listaListePathImg.Count : listaListeImg.Count;
+                    for (int d = 0; d < numeroDocumenti; d++)
+                    {
+                        listaProto.Add(d < protocolli.Count ? protocolli[d] : "");
+                    }
                 }
 
                 // Default output path, used only when the chosen mime matches none of the branches
@@ -206,6 +274,13 @@ namespace UrbiUpComponent.Scanner
                 else if (mime.Equals("pdfa"))
                 {
                     //salva PDFA
+                    if (memoryPolicy.Equals("disk"))
+                    {
+                        foreach (List<String> listaPathImg2 in listaListePathImg)
+                        {
+                            listaListeImg.Add(listaPathImg2.Select(p => Image.FromFile(Utils.percorsoNativo(p))).ToList());
+                        }
+                    }
                     int k = 0;
                     foreach (List<Image> listaImmagini2 in listaListeImg)
                     {
@@ -220,8 +295,6 @@ namespace UrbiUpComponent.Scanner
                         }
 
                         verificaPercorsoInCartella(pathImmInUscita);
-                        // SaveAsPdfA writes nothing, so the path added next may point to a file
-                        // that does not exist when it is uploaded.
                         SaveAsPdfA(listaImmagini2, pathImmInUscita);
                         pathFinaleImmagini.Add(pathImmInUscita);
                         k += 1;
@@ -295,7 +368,7 @@ namespace UrbiUpComponent.Scanner
 
             //lets do it
             Bitmap bitmap1 = (Bitmap)imgList.ElementAt(0);
-            bitmap1.Save(pathSaveImg, info, parameters);
+            bitmap1.Save(Utils.percorsoNativo(pathSaveImg), info, parameters);
 
             //change parameters (in the encoder its saveflag now)
             parameters.Param[0] = new
@@ -347,7 +420,7 @@ namespace UrbiUpComponent.Scanner
                     string filename = CartellaImmaginiCorrente + "\\immagine_" + k + ".jpg";
 
                     //save jpg within the list
-                    img.Save(filename, jpgInfo, myEncoderParameters);
+                    img.Save(Utils.percorsoNativo(filename), jpgInfo, myEncoderParameters);
                     // The PDF reads the JPEG back from disk, so it must be saved and closed before
                     // this call.
                     XImage tmp = XImage.FromFile(filename);
@@ -378,8 +451,28 @@ namespace UrbiUpComponent.Scanner
             }
             }
 
+        /// <summary>
+        /// PDF/A: ogni immagine, in JPEG, riempie una pagina; le immagini vengono rilasciate.
+        /// </summary>
         private void SaveAsPdfA(List<Image> imgList, String pathSaveImg)
         {
+            using (PdfDocument document = new PdfDocument())
+            {
+                document.SetPdfA();
+                foreach (Image img in imgList)
+                {
+                    PdfPage page = document.AddPage();
+                    MemoryStream jpg = new MemoryStream();
+                    img.Save(jpg, ImageFormat.Jpeg);
+                    img.Dispose();
+                    jpg.Position = 0;
+                    XImage tmp = XImage.FromStream(jpg);
+                    XGraphics gfx = XGraphics.FromPdfPage(page);
+                    gfx.DrawImage(tmp, 0, 0, (double)page.Width, (double)page.Height);
+                    tmp.Dispose();
+                }
+                document.Save(pathSaveImg);
+            }
         }
 
         /// <summary>
@@ -402,8 +495,8 @@ namespace UrbiUpComponent.Scanner
             parameters.Param[1] = new System.Drawing.Imaging.EncoderParameter(encoder2, localQuality);
 
             //lets do it
-            Bitmap bitmap1 = (Bitmap)Image.FromFile(imgList.ElementAt(0));
-            bitmap1.Save(pathSaveImg, info, parameters);
+            Bitmap bitmap1 = (Bitmap)Image.FromFile(Utils.percorsoNativo(imgList.ElementAt(0)));
+            bitmap1.Save(Utils.percorsoNativo(pathSaveImg), info, parameters);
 
             //change parameters (in the encoder its saveflag now)
             parameters.Param[0] = new
@@ -413,7 +506,7 @@ namespace UrbiUpComponent.Scanner
             for (int j = 1; j < imgList.Count; j++)
             {
                 //add the rest of the files
-                Bitmap bitmap4 = (Bitmap)Image.FromFile(imgList.ElementAt(j));
+                Bitmap bitmap4 = (Bitmap)Image.FromFile(Utils.percorsoNativo(imgList.ElementAt(j)));
                 bitmap1.SaveAdd(bitmap4, parameters);
                 bitmap4.Dispose();
             }
@@ -448,14 +541,14 @@ namespace UrbiUpComponent.Scanner
 
                 foreach (String imgPath in imgList)
                 {
-                    Image img = Image.FromFile(imgPath);
+                    Image img = Image.FromFile(Utils.percorsoNativo(imgPath));
                     // add a new page to the document
                     PdfPage page = document.AddPage();
 
                     string filename = CartellaImmaginiCorrente + "\\immagine_" + k + ".jpg";
 
                     //save jpg within the list
-                    img.Save(filename, jpgInfo, myEncoderParameters);
+                    img.Save(Utils.percorsoNativo(filename), jpgInfo, myEncoderParameters);
                     XImage tmp = XImage.FromFile(filename);
 
                     // get an XGraphics object for drawing

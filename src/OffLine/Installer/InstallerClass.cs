@@ -7,7 +7,7 @@ using System.Linq;
 using System.DirectoryServices.AccountManagement;
 using System.IO;
 using System.Windows.Forms;
-using UrbiUp;
+using UrbiUpComponent;
 using System.Collections;
 using System.Reflection;
 using System.Security.Cryptography.X509Certificates;
@@ -16,7 +16,7 @@ using System.Security.Cryptography.X509Certificates;
 namespace OffLine.Installer
 {
    [RunInstaller(true)]
-    public class InstallerClass : Installer
+    public class InstallerClass : System.Configuration.Install.Installer
     {
         public InstallerClass()
         {
