@@ -9,6 +9,7 @@ using System.Text;
 using Griffin.Net.Protocols.Http.Messages;
 using PdfSharp.Pdf;
 using PdfSharp.Drawing;
+using PdfSharp.UniversalAccessibility;
 
 
 namespace UrbiUpComponent.Scanner
@@ -453,12 +454,14 @@ namespace UrbiUpComponent.Scanner
 
         /// <summary>
         /// PDF/A: ogni immagine, in JPEG, riempie una pagina; le immagini vengono rilasciate.
+        /// PDF/A richiede la struttura del documento: le immagini vi entrano come artefatti.
         /// </summary>
         private void SaveAsPdfA(List<Image> imgList, String pathSaveImg)
         {
             using (PdfDocument document = new PdfDocument())
             {
                 document.SetPdfA();
+                UAManager struttura = UAManager.ForDocument(document);
                 foreach (Image img in imgList)
                 {
                     PdfPage page = document.AddPage();
@@ -468,7 +471,9 @@ namespace UrbiUpComponent.Scanner
                     jpg.Position = 0;
                     XImage tmp = XImage.FromStream(jpg);
                     XGraphics gfx = XGraphics.FromPdfPage(page);
+                    struttura.StructureBuilder.BeginArtifact();
                     gfx.DrawImage(tmp, 0, 0, (double)page.Width, (double)page.Height);
+                    struttura.StructureBuilder.End();
                     tmp.Dispose();
                 }
                 document.Save(pathSaveImg);
