@@ -10,6 +10,7 @@ using Griffin.Net.Protocols.Http.Messages;
 using PdfSharp.Pdf;
 using PdfSharp.Drawing;
 using PdfSharp.UniversalAccessibility;
+using BitMiracle.LibTiff.Classic;
 
 
 namespace UrbiUpComponent.Scanner
@@ -488,6 +489,12 @@ namespace UrbiUpComponent.Scanner
         private void SaveAsTiffDisk(List<String> imgList, String pathSaveImg, long localQuality)
         {
             Console.WriteLine("localQuality: " + localQuality);
+            // La GDI+ di Mono (libgdiplus) non aggiunge pagine a un TIFF (SaveAdd): lì scrive LibTiff.
+            if (Type.GetType("Mono.Runtime") != null)
+            {
+                SaveAsTiffLibTiff(imgList, pathSaveImg);
+                return;
+            }
 
             //prepare parameters
             System.Drawing.Imaging.Encoder encoder = System.Drawing.Imaging.Encoder.SaveFlag;
@@ -521,6 +528,48 @@ namespace UrbiUpComponent.Scanner
             bitmap1.SaveAdd(parameters);
             // Disposing after Flush releases both the output TIFF and the first source file.
             bitmap1.Dispose();
+        }
+
+        /// <summary>
+        /// TIFF multipagina scritto con LibTiff: ogni pagina in RGB a 8 bit, compressione LZW.
+        /// </summary>
+        private void SaveAsTiffLibTiff(List<String> imgList, String pathSaveImg)
+        {
+            using (Tiff tiff = Tiff.Open(pathSaveImg, "w"))
+            {
+                for (int p = 0; p < imgList.Count; p++)
+                {
+                    using (Bitmap pagina = (Bitmap)Image.FromFile(Utils.percorsoNativo(imgList.ElementAt(p))))
+                    {
+                        tiff.SetField(TiffTag.IMAGEWIDTH, pagina.Width);
+                        tiff.SetField(TiffTag.IMAGELENGTH, pagina.Height);
+                        tiff.SetField(TiffTag.SAMPLESPERPIXEL, 3);
+                        tiff.SetField(TiffTag.BITSPERSAMPLE, 8);
+                        tiff.SetField(TiffTag.PHOTOMETRIC, Photometric.RGB);
+                        tiff.SetField(TiffTag.PLANARCONFIG, PlanarConfig.CONTIG);
+                        tiff.SetField(TiffTag.COMPRESSION, Compression.LZW);
+                        tiff.SetField(TiffTag.ROWSPERSTRIP, pagina.Height);
+                        tiff.SetField(TiffTag.SUBFILETYPE, FileType.PAGE);
+                        tiff.SetField(TiffTag.PAGENUMBER, p, imgList.Count);
+                        BitmapData dati = pagina.LockBits(new Rectangle(0, 0, pagina.Width, pagina.Height), ImageLockMode.ReadOnly, PixelFormat.Format24bppRgb);
+                        byte[] riga = new byte[pagina.Width * 3];
+                        for (int y = 0; y < pagina.Height; y++)
+                        {
+                            System.Runtime.InteropServices.Marshal.Copy(dati.Scan0 + y * dati.Stride, riga, 0, riga.Length);
+                            for (int x = 0; x < riga.Length; x += 3)
+                            {
+                                // GDI+ tiene i pixel in ordine BGR
+                                byte blu = riga[x];
+                                riga[x] = riga[x + 2];
+                                riga[x + 2] = blu;
+                            }
+                            tiff.WriteScanline(riga, y);
+                        }
+                        pagina.UnlockBits(dati);
+                        tiff.WriteDirectory();
+                    }
+                }
+            }
         }
 
         /// <summary>
