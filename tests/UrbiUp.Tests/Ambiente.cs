@@ -15,6 +15,8 @@ using ZXing;
 
 namespace UrbiUp.Tests
 {
+    // Every test that makes forms belongs here: Mono posts to the forms' synchronization context
+    // through a control made on the first thread that creates a form, which must be the UI thread.
     [CollectionDefinition("Programma")]
     public class Programma : ICollectionFixture<Ambiente>
     {

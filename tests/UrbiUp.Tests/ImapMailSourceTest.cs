@@ -14,6 +14,7 @@ namespace UrbiUp.Tests
     /// ImapMailSource against a real dovecot, called as the program does: through fonte_esterna
     /// with tipologia 3 (imap) or 13 (pec) and a running progress window.
     /// </summary>
+    [Collection("Programma")]
     public class ImapMailSourceTest : IClassFixture<ServerImap>, IDisposable
     {
         private readonly ServerImap server;
