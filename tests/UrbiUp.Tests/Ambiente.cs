@@ -123,6 +123,21 @@ namespace UrbiUp.Tests
             Principale.BeginInvoke(new Action(() => Controllo<Button>(f, nome).PerformClick()));
         }
 
+        /// <summary>
+        /// Picks the source (which opens it), grey, 300 DPI and the format, as a user would.
+        /// </summary>
+        public void ScegliScanner(Form f, string sorgente, string formato)
+        {
+            Sui(() =>
+            {
+                Controllo<ComboBox>(f, "scannerList").SelectedItem = sorgente;
+                Controllo<ComboBox>(f, "colore").SelectedItem = NTwain.Data.PixelType.Gray;
+                ComboBox risoluzione = Controllo<ComboBox>(f, "risoluzione");
+                risoluzione.SelectedIndex = risoluzione.FindStringExact("300");
+                Controllo<ComboBox>(f, "formatoBox").SelectedItem = formato;
+            });
+        }
+
         public static T Controllo<T>(Form f, string nome) where T : Control
         {
             return (T)f.Controls.Find(nome, true)[0];

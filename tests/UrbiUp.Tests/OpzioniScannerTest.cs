@@ -1,6 +1,5 @@
 using System.IO;
 using System.Windows.Forms;
-using NTwain.Data;
 using UrbiUpComponent.Scanner;
 using Xunit;
 
@@ -23,15 +22,8 @@ namespace UrbiUp.Tests
             File.Delete(a.Cartella + "configScanner.ini");
             a.Clicca(a.Principale, "opzioniScannerBtn");
             OpzioniScanner o = a.AttendiFinestra<OpzioniScanner>();
-            a.Sui(() =>
-            {
-                Ambiente.Controllo<ComboBox>(o, "scannerList").SelectedItem = sorgente;
-                Ambiente.Controllo<ComboBox>(o, "colore").SelectedItem = PixelType.Gray;
-                ComboBox risoluzione = Ambiente.Controllo<ComboBox>(o, "risoluzione");
-                risoluzione.SelectedIndex = risoluzione.FindStringExact("300");
-                Ambiente.Controllo<ComboBox>(o, "formatoBox").SelectedItem = "PDF";
-                Ambiente.Controllo<NumericUpDown>(o, "qualitaUpDown").Value = 55;
-            });
+            a.ScegliScanner(o, sorgente, "PDF");
+            a.Sui(() => Ambiente.Controllo<NumericUpDown>(o, "qualitaUpDown").Value = 55);
             a.Clicca(o, "OkButton");
             a.Attendi(() => o.IsDisposed, "chiusura delle opzioni");
 

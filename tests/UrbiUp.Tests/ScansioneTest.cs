@@ -6,7 +6,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using NTwain.Data;
 using PdfSharp.Pdf.IO;
 using UrbiUpComponent;
 using Xunit;
@@ -35,14 +34,7 @@ namespace UrbiUp.Tests
         private FormScansione ApriEAcquisisci(string sorgente, string formato)
         {
             FormScansione f = a.AttendiFinestra<FormScansione>();
-            a.Sui(() =>
-            {
-                Ambiente.Controllo<ComboBox>(f, "scannerList").SelectedItem = sorgente;
-                Ambiente.Controllo<ComboBox>(f, "colore").SelectedItem = PixelType.Gray;
-                ComboBox risoluzione = Ambiente.Controllo<ComboBox>(f, "risoluzione");
-                risoluzione.SelectedIndex = risoluzione.FindStringExact("300");
-                Ambiente.Controllo<ComboBox>(f, "formatoBox").SelectedItem = formato;
-            });
+            a.ScegliScanner(f, sorgente, formato);
             a.Clicca(f, "acquisisciBtn");
             a.Attendi(() => Ambiente.Controllo<TextBox>(f, "txtBoxPagineTotali").Text == "3" && Ambiente.Controllo<Button>(f, "SaveButton").Enabled, "3 pagine acquisite");
             return f;
