@@ -44,8 +44,11 @@ namespace UrbiUpComponent
             f.BringToFront();
             f.TopMost = true;
             av.StartPosition = FormStartPosition.CenterScreen;
-            // ShowDialog blocks this thread until the dialog closes, which ends the thread.
+            // ShowDialog blocks this thread until the dialog closes; then both forms are released
+            // and the thread ends.
             av.ShowDialog(f);
+            av.Dispose();
+            f.Close();
         }
 
         /// <summary>

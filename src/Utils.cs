@@ -259,8 +259,7 @@ namespace UrbiUpComponent
 
                             try
                             {
-                                DirectoryEntry.Exists(adPath);
-                                esiste = true;
+                                esiste = DirectoryEntry.Exists(adPath);
                             }
                             catch (Exception e)
                             {
@@ -447,6 +446,15 @@ namespace UrbiUpComponent
             try
             {
                 stream = file.Open(FileMode.Open, FileAccess.ReadWrite, FileShare.None);
+            }
+            catch (FileNotFoundException)
+            {
+                //il file non c'è più: nessun lock da attendere
+                return false;
+            }
+            catch (DirectoryNotFoundException)
+            {
+                return false;
             }
             catch (IOException)
             {

@@ -33,7 +33,9 @@ namespace OffLine.Installer
                 {
                     // Kill can fail on access rights or if the process already ended. Either way
                     // the install goes on after the warning.
-                    Process.GetProcessesByName("UrbiUp")[0].Kill();
+                    Process attivo = Process.GetProcessesByName("UrbiUp")[0];
+                    attivo.Kill();
+                    attivo.WaitForExit();
                 }
                 catch
                 {
@@ -62,7 +64,9 @@ namespace OffLine.Installer
                 {
                 try
                 {
-                    Process.GetProcessesByName("UrbiUp")[0].Kill();
+                    Process attivo = Process.GetProcessesByName("UrbiUp")[0];
+                    attivo.Kill();
+                    attivo.WaitForExit();
                 }
                 catch
                 {
@@ -286,7 +290,7 @@ namespace OffLine.Installer
                             dettaglioErrore + "\r\n\r\n" +
                             "Crearlo manualmente al termine dell'installazione!\r\n\r\n" +
                             "Nome utente: urbiupuser\r\n" +
-                            "Password: urbiuppwd",
+                            "Password: " + Utils.urbiuppwd,
                             "Informazione",
                             MessageBoxButtons.OK,
                             MessageBoxIcon.Warning);
@@ -296,7 +300,7 @@ namespace OffLine.Installer
                         MessageBox.Show("ATTENZIONE: si è verificato un errore nella creazione dell'utente richiesto da UrbiUp!\r\n" +
                          "Crearlo manualmente al termine dell'installazione!\r\n\r\n" +
                          "Nome utente: urbiupuser\r\n" +
-                         "Password: urbiuppwd",
+                         "Password: " + Utils.urbiuppwd,
                          "Informazione",
                          MessageBoxButtons.OK,
                          MessageBoxIcon.Warning);
