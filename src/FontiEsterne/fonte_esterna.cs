@@ -210,9 +210,9 @@ namespace UrbiUpComponent.FontiEsterne
         /// </summary>
         public List<FileInfo> inviaDocFisi(documentoAcquisito[] files, FinestraAvanzamento fa)
         {
-            // The maximum is the number of documents, but the bar advances once per uploaded file,
-            // so a document with several files can push it past the maximum.
-            fa.impostaMassimo(files.Length, "Invio documenti...");
+            // The bar advances once per uploaded file, so the maximum counts the files of every
+            // document.
+            fa.impostaMassimo(files.Sum(d => d.documenti.Count), "Invio documenti...");
             List<FileInfo> inviati = new List<FileInfo>();
             ParametriInvioAdUrbi pi = new ParametriInvioAdUrbi();
             pi.host = parametriFonte.host;

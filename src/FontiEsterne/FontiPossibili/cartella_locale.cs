@@ -53,6 +53,9 @@ namespace UrbiUpComponent.FontiEsterne.FontiPossibili
                 {
                     throw new Exception("Cartella inesistente");
                 }
+                // Progress counts only top-level entries: each file, plus one step per subfolder
+                // however much it holds. A folder that cannot be listed is inaccessible.
+                fa.impostaMassimo(di.GetFiles().Length + di.GetDirectories().Length, "Individuazione files...");
             }
             catch (Exception e)
             {
@@ -60,9 +63,6 @@ namespace UrbiUpComponent.FontiEsterne.FontiPossibili
                 eccezione = "Cartella specificata inesistente o inaccessibile " + e.Message + " - " + e.StackTrace;
                 return null;
             }
-            // Progress counts only top-level entries: each file, plus one step per subfolder
-            // however much it holds.
-            fa.impostaMassimo(di.GetFiles().Length + di.GetDirectories().Length, "Individuazione files...");
             inserisciDocumenti(ref risultati, di, ref messaggioRitorno, ref eccezione,true, fa);
             return risultati.ToArray();
         }
