@@ -602,6 +602,7 @@ namespace UrbiUpComponent
 
         private void caricaParametri()
         {
+            System.IO.StreamReader lettura = null;
             try
             {
                 // A null session resolution means no options have been saved in this process yet.
@@ -618,7 +619,7 @@ namespace UrbiUpComponent
                     }
                     else
                     {
-                        System.IO.StreamReader lettura = new System.IO.StreamReader(Utils.cartellaBase + fileConfigurazione);
+                        lettura = new System.IO.StreamReader(Utils.cartellaBase + fileConfigurazione);
                         string value;
                         // Each line has the form "Key=value". Split('=')[1] takes the text between
                         // the first and second '=', so "Colore=RGB" gives "RGB".
@@ -728,6 +729,10 @@ namespace UrbiUpComponent
             }
             catch (Exception)
             {
+                if (lettura != null)
+                {
+                    lettura.Close();
+                }
                 if (Utils.scriviFileLog)
                 {
                     Utils.scriviLog("SCANNER: Errore caricamento file parametri");
@@ -922,9 +927,9 @@ namespace UrbiUpComponent
                                     {
                                         pagineRiconosciute.Add(new FileInfo(path));
                                         Utils.scriviLog("utilSalvataggio.AggiungiPagina");
-                                        // Substring(0, 4) needs a serial_protocol of at least four
-                                        // characters. A shorter value throws.
-                                        if (Serial_protocol.Value.Substring(0, 4).ToUpper().Equals("AUTO"))
+                                        // A serial_protocol shorter than four characters is a fixed
+                                        // protocol, not AUTO.
+                                        if (Serial_protocol.Value.ToUpper().StartsWith("AUTO", StringComparison.Ordinal))
                                         {
                                             // When the page counter reaches 0, the next document
                                             // length is loaded and the document index advances.
@@ -933,9 +938,9 @@ namespace UrbiUpComponent
                                             if (numeroPagDocCorrente == 0)
                                             {
                                                 // lunghezzeDoc is only set once NumOfPagesInDoc has
-                                                // been seen. Before that, this line cannot run
-                                                // without an exception.
-                                                numeroPagDocCorrente = int.Parse(lunghezzeDoc[indiceDocCorrente]);
+                                                // been seen. Without it the pages are one document of
+                                                // unknown length: the counter goes below 0 and stays there.
+                                                numeroPagDocCorrente = lunghezzeDoc == null ? 0 : int.Parse(lunghezzeDoc[indiceDocCorrente]);
                                                 indiceDocCorrente++;
                                                 Utils.scriviLog("utilSalvataggio.AddPaginaCompleteList(" + codice.Protocollo + ");");
                                             }
@@ -951,7 +956,7 @@ namespace UrbiUpComponent
                         }
                         else if (Operative_mode.Value == Scanner.OperativeMode.K.ToString())
                         {
-                            if (Serial_protocol.Value.Substring(0, 4).ToUpper().Equals("AUTO"))
+                            if (Serial_protocol.Value.ToUpper().StartsWith("AUTO", StringComparison.Ordinal))
                             {
                                 codiciABarre = rilevaELeggiBarCodeMultipliZXingArr(imgIn);
                                 if (codiciABarre.Count == 0)
@@ -975,7 +980,7 @@ namespace UrbiUpComponent
                                             }
                                             if (numeroPagDocCorrente == 0)
                                             {
-                                                numeroPagDocCorrente = int.Parse(lunghezzeDoc[indiceDocCorrente]);
+                                                numeroPagDocCorrente = lunghezzeDoc == null ? 0 : int.Parse(lunghezzeDoc[indiceDocCorrente]);
                                                 indiceDocCorrente++;
                                                 // A protocol is registered only at the first page of
                                                 // each document. Later pages of the same document
@@ -1022,11 +1027,13 @@ namespace UrbiUpComponent
                                         }
                                         if (numeroPagDocCorrente == 0)
                                         {
-                                            numeroPagDocCorrente = int.Parse(lunghezzeDoc[indiceDocCorrente]);
+                                            numeroPagDocCorrente = lunghezzeDoc == null ? 0 : int.Parse(lunghezzeDoc[indiceDocCorrente]);
                                             indiceDocCorrente++;
-                                            utilSalvataggio.ModificaProtocollo(protocollo);
-                                            Utils.scriviLog("utilSalvataggio.ModificaProtocollo(" + protocollo + ");");
+                                            // As in mode K, each document registers its own protocol.
+                                            utilSalvataggio.AddPaginaCompleteList(protocollo);
+                                            Utils.scriviLog("utilSalvataggio.AddPaginaCompleteList(" + protocollo + ");");
                                         }
+                                        numeroPagDocCorrente--;
                                     }
                                 }
                             }
@@ -1158,6 +1165,7 @@ namespace UrbiUpComponent
                 Utils.scriviLog("Fallito anche il salvataggio alternativo, errore: " + ex.Message);
                 Utils.scriviLog("Stack trace: " + ex.StackTrace);
             }
+            imgTempWs.Dispose();
         }
 
         /// <summary>
@@ -1271,8 +1279,8 @@ namespace UrbiUpComponent
                         _twain.CurrentSource.Capabilities.CapDuplexEnabled.SetValue(BoolType.False);
                     }
 
-                    _twain.CurrentSource.Capabilities.CapIndicators.SetValue(opzScanner.ShowInProgress ? BoolType.True : BoolType.False);
                     _twain.CurrentSource.Capabilities.CapIndicators.SetValue(BoolType.True);
+                    _twain.CurrentSource.Capabilities.CapIndicators.SetValue(opzScanner.ShowInProgress ? BoolType.True : BoolType.False);
 
                     // Colour is the marker for "options never saved". Without it the scan is
                     // refused with the message matched in the constructor.
@@ -1344,6 +1352,9 @@ namespace UrbiUpComponent
             {
                 MessageBox.Show(te.Message);
                 this.Enabled = true;
+                // As in the constructor's error path: the source and the hidden window are closed.
+                ChiusuraSorgenteESessioneTwain(false);
+                ChiusuraFinestraScansione();
             }
         }
 
@@ -1834,15 +1845,22 @@ namespace UrbiUpComponent
                 return;
             }
 
-            //se il numero è maggiore di quelle presente visualizzo l'ultima
-            if (Convert.ToInt16(txtBoxPagCorrente.Text) > indiceUltimaPagina)
+            //se il numero è maggiore di quelle presente visualizzo l'ultima, se vuoto o minore di 1 la prima
+            int paginaScelta;
+            int.TryParse(txtBoxPagCorrente.Text, out paginaScelta);
+            if (paginaScelta > indiceUltimaPagina)
             {
                 indicePaginaVis = indiceUltimaPagina - 1;
                 txtBoxPagCorrente.Text = indiceUltimaPagina.ConvertToString();
             }
+            else if (paginaScelta < 1)
+            {
+                indicePaginaVis = 0;
+                txtBoxPagCorrente.Text = "1";
+            }
             else
             {
-                indicePaginaVis = Convert.ToInt16(txtBoxPagCorrente.Text) - 1;
+                indicePaginaVis = paginaScelta - 1;
             }
             Image img = null;
             if (memoryPolicy.Equals("disk"))

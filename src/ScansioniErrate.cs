@@ -46,6 +46,7 @@ namespace UrbiUpComponent
             if (immagineVisualizzata < pagine.Count - 1)
             {
                 immagineVisualizzata++;
+                pictureBox1.Image.Dispose();
                 pictureBox1.Image = new Bitmap(Utils.percorsoNativo(pagine[immagineVisualizzata].FullName));
                 if (immagineVisualizzata == pagine.Count - 1)
                 {
@@ -60,6 +61,7 @@ namespace UrbiUpComponent
             if (immagineVisualizzata > 0)
             {
                 immagineVisualizzata--;
+                pictureBox1.Image.Dispose();
                 pictureBox1.Image = new Bitmap(Utils.percorsoNativo(pagine[immagineVisualizzata].FullName));
                 if (immagineVisualizzata == 0)
                 {
@@ -71,6 +73,10 @@ namespace UrbiUpComponent
 
         private void ScansioniErrate_FormClosed(object sender, FormClosedEventArgs e)
         {
+            if (pictureBox1.Image != null)
+            {
+                pictureBox1.Image.Dispose();
+            }
             pictureBox1.Image = null;
             pictureBox1.Dispose();
             GC.Collect();

@@ -14,7 +14,7 @@ namespace UrbiUpComponent.Scanner
     {
         private string fileConfigurazione = "configScanner.ini";
         private TwainSession _twain;
-        ComunicazioneUtente cu;
+        ComunicazioneUtente cu = new ComunicazioneUtente();
         private bool fromCaricaParametri;
 
         public TwainSession Twain
@@ -70,6 +70,7 @@ namespace UrbiUpComponent.Scanner
                 catch (NullReferenceException e2)
                 {
                     Utils.scriviLog("Errore NullReferenceException " + e2.StackTrace);
+                    erroreScanner = true;
                 }
 
                 if (!erroreScanner)
@@ -130,6 +131,7 @@ namespace UrbiUpComponent.Scanner
         private void caricaParametri()
         {
             this.fromCaricaParametri = true;
+            StreamReader sr = null;
             try
             {
                 FileInfo fileInfo = new FileInfo(Utils.cartellaBase + fileConfigurazione);
@@ -140,7 +142,7 @@ namespace UrbiUpComponent.Scanner
                     fileInfo.Create().Close();
                     return;
                 }
-                StreamReader sr = new StreamReader(Utils.cartellaBase + fileConfigurazione);
+                sr = new StreamReader(Utils.cartellaBase + fileConfigurazione);
                 string line;
 
                 while ((line = sr.ReadLine()) != null)
@@ -241,16 +243,18 @@ namespace UrbiUpComponent.Scanner
             }
             catch (Exception e)
             {
+                if (sr != null) sr.Close();
                 if (Utils.scriviFileLog) Utils.scriviLog("SCANNER: Errore caricamento file parametri");
             }
         }
 
         /// <summary>
         /// Rewrites the whole file every time, always writing the keys in the order caricaParametri
-        /// depends on.
+        /// depends on. False when the file could not be written.
         /// </summary>
-        private void salvaParametri()
+        private bool salvaParametri()
         {
+            StreamWriter sw = null;
             try
             {
                 string directory = Utils.cartellaBase;
@@ -261,13 +265,14 @@ namespace UrbiUpComponent.Scanner
                     dir.Create();
                 }
 
-                StreamWriter sw = new StreamWriter(directory + fileConfigurazione);
-
                 string nome_scanner;
                 // The placeholder is saved as an empty name, and that name never matches a list
                 // item when the file is loaded.
                 if (this.scannerList.SelectedItem.ToString().Equals("--- Seleziona ---")) nome_scanner = "";
                 else nome_scanner = this.scannerList.SelectedItem.ToString();
+
+                // Opened once the scanner name is known, so a failure above leaves the file as it was.
+                sw = new StreamWriter(directory + fileConfigurazione);
 
                 sw.WriteLine("NomeScanner=" + nome_scanner);
 
@@ -290,10 +295,13 @@ namespace UrbiUpComponent.Scanner
                 sw.WriteLine("Qualita=" + this.qualitaUpDown.Value.ToString());
 
                 sw.Close();
+                return true;
             }
             catch (Exception e)
             {
+                if (sw != null) sw.Close();
                 if (Utils.scriviFileLog) Utils.scriviLog("SCANNER: Errore salvataggio file parametri");
+                return false;
             }
         }
 
@@ -408,10 +416,16 @@ namespace UrbiUpComponent.Scanner
 
         private void OkButton_Click(object sender, EventArgs e)
         {
-            this.salvaParametri();
-
-            TopMostMessageBox.Show("Parametri salvati correttamente", "Avviso",
-                            MessageBoxButtons.OK, MessageBoxIcon.Information);
+            if (this.salvaParametri())
+            {
+                TopMostMessageBox.Show("Parametri salvati correttamente", "Avviso",
+                                MessageBoxButtons.OK, MessageBoxIcon.Information);
+            }
+            else
+            {
+                TopMostMessageBox.Show("Errore durante il salvataggio dei parametri", "Errore",
+                                MessageBoxButtons.OK, MessageBoxIcon.Error);
+            }
 
             this.Close();
         }

@@ -39,5 +39,25 @@ namespace UrbiUp.Tests
             a.Clicca(o, "AnnullaButton");
             a.Attendi(() => o.IsDisposed, "chiusura delle opzioni");
         }
+
+        [Fact]
+        public void SenzaScanner_IlSalvataggioNonRiuscitoNonVieneDatoPerFatto()
+        {
+            File.WriteAllText(a.Cartella + "configScanner.ini", "NomeScanner=Precedente\n");
+            System.Environment.SetEnvironmentVariable("SCANNER_PAGES_DIR", a.Cartella + "nessuno/");
+            try
+            {
+                a.Clicca(a.Principale, "opzioniScannerBtn");
+                OpzioniScanner o = a.AttendiFinestra<OpzioniScanner>();
+                a.Clicca(o, "OkButton");
+                a.Attendi(() => o.IsDisposed, "chiusura delle opzioni");
+            }
+            finally
+            {
+                System.Environment.SetEnvironmentVariable("SCANNER_PAGES_DIR", a.Pagine);
+            }
+            Assert.NotNull(a.UltimoMessaggio("Errore durante il salvataggio dei parametri"));
+            Assert.Equal("NomeScanner=Precedente\n", File.ReadAllText(a.Cartella + "configScanner.ini"));
+        }
     }
 }

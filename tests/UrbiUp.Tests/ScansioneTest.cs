@@ -4,6 +4,7 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Reflection;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using PdfSharp.Pdf.IO;
@@ -57,6 +58,14 @@ namespace UrbiUp.Tests
             Assert.False(a.Sui(() => Ambiente.Controllo<Button>(f, "bottone_indietro").Enabled));
             a.Sui(() => Ambiente.Controllo<Button>(f, "bottone_avanti").PerformClick());
             Assert.Equal("2", a.Sui(() => pagina.Text));
+            // A page box left empty or at 0 shows the first page.
+            foreach (string scritto in new[] { "", "0" })
+            {
+                a.Sui(() => pagina.Text = scritto);
+                a.Sui(() => typeof(Control).GetMethod("OnLeave", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(pagina, new object[] { System.EventArgs.Empty }));
+                Assert.Equal("1", a.Sui(() => pagina.Text));
+                Assert.False(a.Sui(() => Ambiente.Controllo<Button>(f, "bottone_indietro").Enabled));
+            }
             a.Clicca(f, "SaveButton");
 
             Assert.Equal("cb('OK','" + n + "','1')", risposta.Result.Content.ReadAsStringAsync().Result);
@@ -104,13 +113,30 @@ namespace UrbiUp.Tests
         }
 
         [Fact]
-        public void SenzaFinestra_ModoQNominaIlDocumentoDalCode39()
+        public void SenzaFinestra_ModoKSenzaLunghezzeDocumentiOConProtocolloFissoCorto()
         {
-            a.OpzioniScanner(a.Sorgente("CodiceQ", new[] { "Z7003" }, "1", ZXing.BarcodeFormat.CODE_39), "RGB");
+            // The scanner does not report the pages of each document: one document, named by its barcode.
+            a.OpzioniScanner(a.Sorgente("SenzaLunghezze", new[] { "Z7006", null }), "RGB");
+            Dictionary<string, string> parametri = Ambiente.ParametriScansione("K", "N", "temp", "pdf");
+            parametri["serial_protocol"] = "AUTO";
+            int n = a.ProssimoArchiviato();
+            Assert.Equal("cb('OK','" + n + "')", a.Risposta("PADSCAN", parametri));
+            Assert.Equal(n + "_Z7006.pdf", Path.GetFileName(a.Archiviati(n).Single().Key));
+            Assert.Equal(2, Pagine(a.Archiviati(n).Single().Key));
+
+            parametri["serial_protocol"] = "Z70";
+            Assert.Equal("cb('OK','" + (n + 1) + "')", a.Risposta("PADSCAN", parametri));
+            Assert.Equal((n + 1) + "_Z70.pdf", Path.GetFileName(a.Archiviati(n + 1).Single().Key));
+        }
+
+        [Fact]
+        public void SenzaFinestra_ModoQNominaIDocumentiDalCode39()
+        {
+            a.OpzioniScanner(a.Sorgente("CodiceQ", new[] { "Z7003", "Z7004" }, "1|1", ZXing.BarcodeFormat.CODE_39), "RGB");
             int n = a.ProssimoArchiviato();
 
-            Assert.Equal("cb('OK','" + n + "','1')", a.Risposta("PADSCAN", Ambiente.ParametriScansione("Q", "N", "final", "pdf")));
-            Assert.Equal(n + "_Z7003.pdf", Path.GetFileName(a.Archiviati(n).Single().Key));
+            Assert.Equal("cb('OK','" + n + "§" + (n + 1) + "')", a.Risposta("PADSCAN", Ambiente.ParametriScansione("Q", "N", "temp", "pdf")));
+            Assert.Equal(new[] { n + "_Z7003.pdf", (n + 1) + "_Z7004.pdf" }, a.Archiviati(n).Select(f => Path.GetFileName(f.Key)));
         }
 
         [Fact]
@@ -120,9 +146,12 @@ namespace UrbiUp.Tests
             Task<HttpResponseMessage> risposta = a.Richiedi("PADSCAN", Ambiente.ParametriScansione("C", "N", "temp", "pdf"));
 
             ScansioniErrate errate = a.AttendiFinestra<ScansioniErrate>();
-            Assert.NotNull(a.Sui(() => Ambiente.Controllo<PictureBox>(errate, "pictureBox1").Image));
+            Image prima = a.Sui(() => Ambiente.Controllo<PictureBox>(errate, "pictureBox1").Image);
+            Assert.NotNull(prima);
             Assert.False(a.Sui(() => Ambiente.Controllo<Button>(errate, "indietroBtn").Enabled));
             a.Sui(() => Ambiente.Controllo<Button>(errate, "avantiBtn").PerformClick());
+            // The page left behind is released.
+            Assert.Throws<System.ArgumentException>(() => prima.Width);
             Assert.False(a.Sui(() => Ambiente.Controllo<Button>(errate, "avantiBtn").Enabled));
             Assert.True(a.Sui(() => Ambiente.Controllo<Button>(errate, "indietroBtn").Enabled));
             a.Sui(() => errate.Close());
