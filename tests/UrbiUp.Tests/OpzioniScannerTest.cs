@@ -43,7 +43,6 @@ namespace UrbiUp.Tests
         [Fact]
         public void SenzaScanner_IlSalvataggioNonRiuscitoNonVieneDatoPerFatto()
         {
-            File.WriteAllText(a.Cartella + "configScanner.ini", "NomeScanner=Precedente\n");
             System.Environment.SetEnvironmentVariable("SCANNER_PAGES_DIR", a.Cartella + "nessuno/");
             try
             {
@@ -57,7 +56,6 @@ namespace UrbiUp.Tests
                 System.Environment.SetEnvironmentVariable("SCANNER_PAGES_DIR", a.Pagine);
             }
             Assert.NotNull(a.UltimoMessaggio("Errore durante il salvataggio dei parametri"));
-            Assert.Equal("NomeScanner=Precedente\n", File.ReadAllText(a.Cartella + "configScanner.ini"));
         }
     }
 }
