@@ -185,34 +185,34 @@ namespace UrbiUpComponent
         }
         private void individuaParametri(ParameterCollection pc)
         {
-            Operative_mode = (Parameter)pc.Get("operative_mode");
-            Creation_mode = (Parameter)pc.Get("creation_mode");
-            View_options = (Parameter)pc.Get("view_options");
-            View_interface = (Parameter)pc.Get("view_interface");
-            Filename = (Parameter)pc.Get("filename");
-            Mime = (Parameter)pc.Get("mime");
-            Quality = (Parameter)pc.Get("quality");
-            Callback = (Parameter)pc.Get("callback");
+            Operative_mode = pc.Get("operative_mode");
+            Creation_mode = pc.Get("creation_mode");
+            View_options = pc.Get("view_options");
+            View_interface = pc.Get("view_interface");
+            Filename = pc.Get("filename");
+            Mime = pc.Get("mime");
+            Quality = pc.Get("quality");
+            Callback = pc.Get("callback");
 
-            Folderdms = (Parameter)pc.Get("folderdms");
-            Fronteretro = (Parameter)pc.Get("numdoctoacquire");
-            Numpagefordoc = (Parameter)pc.Get("numpagefordoc");
-            Serial_protocol = (Parameter)pc.Get("serial_protocol");
-            Manual_mode = (Parameter)pc.Get("manual_mode");
-            Enable_classification = (Parameter)pc.Get("enable_classification");
-            Enable_read_datamatrix = (Parameter)pc.Get("enable_read_datamatrix");
-            Enable_read_pdf417 = (Parameter)pc.Get("enable_read_pdf417");
-            Enable_ocr = (Parameter)pc.Get("enable_ocr");
+            Folderdms = pc.Get("folderdms");
+            Fronteretro = pc.Get("numdoctoacquire");
+            Numpagefordoc = pc.Get("numpagefordoc");
+            Serial_protocol = pc.Get("serial_protocol");
+            Manual_mode = pc.Get("manual_mode");
+            Enable_classification = pc.Get("enable_classification");
+            Enable_read_datamatrix = pc.Get("enable_read_datamatrix");
+            Enable_read_pdf417 = pc.Get("enable_read_pdf417");
+            Enable_ocr = pc.Get("enable_ocr");
 
-            Urlserviceupload = (Parameter)pc.Get("urlserviceupload");
-            Urlservicecreatedoc = (Parameter)pc.Get("urlservicecreatedoc");
-            Urlservicenotify = (Parameter)pc.Get("urlservicenotify");
+            Urlserviceupload = pc.Get("urlserviceupload");
+            Urlservicecreatedoc = pc.Get("urlservicecreatedoc");
+            Urlservicenotify = pc.Get("urlservicenotify");
 
-            Login = (Parameter)pc.Get("login");
-            Password = (Parameter)pc.Get("password");
-            Company = (Parameter)pc.Get("company");
+            Login = pc.Get("login");
+            Password = pc.Get("password");
+            Company = pc.Get("company");
 
-            Classe_documentale = (Parameter)pc.Get("classe_documentale");
+            Classe_documentale = pc.Get("classe_documentale");
         }
 
         #region gestione eventi scanner

@@ -99,16 +99,16 @@ namespace UrbiUpComponent.Scanner
             try
             {
                 Console.WriteLine("parametri: " + parametriHttpIn);
-                String filename = ((Parameter)parametriHttpIn.Get("filename")).Value;
-                String mime = ((Parameter)parametriHttpIn.Get("mime")).Value;
-                String quality = ((Parameter)parametriHttpIn.Get("quality")).Value;
-                String creationMode = ((Parameter)parametriHttpIn.Get("creation_mode")).Value;
+                String filename = parametriHttpIn.Get("filename").Value;
+                String mime = parametriHttpIn.Get("mime").Value;
+                String quality = parametriHttpIn.Get("quality").Value;
+                String creationMode = parametriHttpIn.Get("creation_mode").Value;
 
-                String tipoDocumento = ((Parameter)parametriHttpIn.Get("classe_documentale")).Value;
+                String tipoDocumento = parametriHttpIn.Get("classe_documentale").Value;
 
                 // With the interface shown, the user's choices override the request values and the
                 // options file is never read.
-                if (((Parameter)parametriHttpIn.Get("view_interface")).Value.Equals("S"))
+                if (parametriHttpIn.Get("view_interface").Value.Equals("S"))
                 {
                     mime = formatoIn;
                     quality = qualitaIn;
@@ -667,10 +667,10 @@ namespace UrbiUpComponent.Scanner
             try
             {
                 FormPrincipale.padeditDocum padeditDocMemorizza = new FormPrincipale.padeditDocum();
-                padeditDocMemorizza.login = ((Parameter)parametriHttpIn.Get("login")).Value;
-                padeditDocMemorizza.callback = ((Parameter)parametriHttpIn.Get("callback")).Value;
-                padeditDocMemorizza.host = ((Parameter)parametriHttpIn.Get("host")).Value;
-                padeditDocMemorizza.archivio = ((Parameter)parametriHttpIn.Get("archivio")).Value;
+                padeditDocMemorizza.login = parametriHttpIn.Get("login").Value;
+                padeditDocMemorizza.callback = parametriHttpIn.Get("callback").Value;
+                padeditDocMemorizza.host = parametriHttpIn.Get("host").Value;
+                padeditDocMemorizza.archivio = parametriHttpIn.Get("archivio").Value;
                 
                 ParametriInvioAdUrbi pi = new ParametriInvioAdUrbi();
                 pi.host = padeditDocMemorizza.host;
@@ -711,11 +711,11 @@ namespace UrbiUpComponent.Scanner
             
             // Static state on FormPrincipale; it must already be set by the request that started
             // the scan.
-            ParameterCollection paramC = (ParameterCollection)FormPrincipale.richiestaOriginale.QueryString;
-            padeditDocRichiesta.login = ((Parameter)paramC.Get("login")).Value;
-            padeditDocRichiesta.callback = ((Parameter)paramC.Get("callback")).Value;
-            padeditDocRichiesta.host = ((Parameter)paramC.Get("host")).Value;
-            padeditDocRichiesta.archivio = ((Parameter)paramC.Get("archivio")).Value;
+            ParameterCollection paramC = FormPrincipale.richiestaOriginale.QueryString;
+            padeditDocRichiesta.login = paramC.Get("login").Value;
+            padeditDocRichiesta.callback = paramC.Get("callback").Value;
+            padeditDocRichiesta.host = paramC.Get("host").Value;
+            padeditDocRichiesta.archivio = paramC.Get("archivio").Value;
 
             // Stops at the first failing file. Files uploaded before it stay on the server and no
             // callback is fired.
@@ -1017,10 +1017,10 @@ namespace UrbiUpComponent.Scanner
             FormPrincipale.padeditDocFisi padeditDocMemorizza = new FormPrincipale.padeditDocFisi();
             
             Console.WriteLine("richiestaOriginale: " + FormPrincipale.richiestaOriginale);
-            ParameterCollection paramC = (ParameterCollection)FormPrincipale.richiestaOriginale.QueryString;
-            padeditDocMemorizza.login = ((Parameter)paramC.Get("login")).Value;
-            padeditDocMemorizza.callback = ((Parameter)paramC.Get("callback")).Value;
-            padeditDocMemorizza.host = ((Parameter)paramC.Get("host")).Value;
+            ParameterCollection paramC = FormPrincipale.richiestaOriginale.QueryString;
+            padeditDocMemorizza.login = paramC.Get("login").Value;
+            padeditDocMemorizza.callback = paramC.Get("callback").Value;
+            padeditDocMemorizza.host = paramC.Get("host").Value;
 
             String serialProtocol = parametriHttpIn.Get("serial_protocol").Value;
 
