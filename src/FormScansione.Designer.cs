@@ -222,7 +222,7 @@ namespace UrbiUpComponent
             this.SaveButton.TabIndex = 18;
             this.SaveButton.Text = "Salva";
             this.SaveButton.UseVisualStyleBackColor = true;
-            this.SaveButton.Click += new System.EventHandler(this.SaveButton_Click_1);
+            this.SaveButton.Click += new System.EventHandler(this.SaveButton_Click);
             // 
             // bottone_avanti
             // 
@@ -313,7 +313,7 @@ namespace UrbiUpComponent
             this.barraQualita.Name = "barraQualita";
             this.barraQualita.Size = new System.Drawing.Size(260, 45);
             this.barraQualita.TabIndex = 34;
-            this.barraQualita.ValueChanged += new System.EventHandler(this.barraQualita_Scroll);
+            this.barraQualita.ValueChanged += new System.EventHandler(this.barraQualita_ValueChanged);
             // 
             // label7
             // 

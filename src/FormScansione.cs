@@ -124,7 +124,7 @@ namespace UrbiUpComponent
         private bool inNavigazione = false;
         private bool daOpzioniDriver = false;
         private bool acquisizioneAvvenuta = false;
-        private System.Threading.Thread thread2;
+        private System.Threading.Thread threadAcquisizione;
         private BackgroundWorker backgroundWorker1;
         public FormScansione()
         {
@@ -344,7 +344,7 @@ namespace UrbiUpComponent
                 formatoBox.SelectedIndex = formatoBox.FindString(Mime.Value);
             }
         }
-        void _twainVM_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        void _session_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             Console.WriteLine("Proprietà cambiata: " + e.PropertyName);
             Utils.scriviLog("Proprietà cambiata: " + e.PropertyName);
@@ -403,7 +403,7 @@ namespace UrbiUpComponent
                     _twain.TransferError += _session_TransferError;
                     _twain.DataTransferred += _session_DataTransferred;
                     _twain.SourceDisabled += _session_SourceDisabled;
-                    _twain.PropertyChanged += _twainVM_PropertyChanged;
+                    _twain.PropertyChanged += _session_PropertyChanged;
                     _twain.StateChanged += (s, e) =>
                     {
                         Console.WriteLine("Stato Cambiato: " + _twain.State.ToString());
@@ -541,7 +541,7 @@ namespace UrbiUpComponent
         /// </summary>
         private List<BarCode> trovaBarcodeValidi(ArrayList arr)
         {
-            List<BarCode> boolResult = new List<BarCode>();
+            List<BarCode> barcodeValidi = new List<BarCode>();
             if (arr.Count > 0)
             {
                 foreach (object curCode in arr)
@@ -557,13 +557,13 @@ namespace UrbiUpComponent
                     {
                         barCode.TipoBarCode = "BARCODE_COVER";
                         barCode.Protocollo = valoreBarCode.Substring(4);
-                        boolResult.Add(barCode);
+                        barcodeValidi.Add(barCode);
                     }
                     else if (valoreBarCode.Contains("%PAD"))   //Codice a barre del protocollo stampato in fondo alla pagina
                     {
                         barCode.TipoBarCode = "BARCODE_PROTOCOL";
                         barCode.Protocollo = valoreBarCode.Substring(4);
-                        boolResult.Add(barCode);
+                        barcodeValidi.Add(barCode);
                     }
                     else if (valoreBarCode.Contains("%CLP"))   //Codice a barre del protocollo stampato in fondo alla pagina
                     {
@@ -571,20 +571,20 @@ namespace UrbiUpComponent
                         // Only the leading '%' is removed here, so "%CLP45" keeps "CLP45" as its
                         // protocol.
                         barCode.Protocollo = valoreBarCode.Substring(1);
-                        boolResult.Add(barCode);
+                        barcodeValidi.Add(barCode);
                     }
                     else if (valoreBarCode.StartsWith("Z0") || valoreBarCode.StartsWith("Z1") || valoreBarCode.StartsWith("Z2") || valoreBarCode.StartsWith("Z3") || valoreBarCode.StartsWith("Z4") || valoreBarCode.StartsWith("Z5") || valoreBarCode.StartsWith("Z6") || valoreBarCode.StartsWith("Z7") || valoreBarCode.StartsWith("Z8") || valoreBarCode.StartsWith("Z9"))   //Codice a barre del protocollo stampato in fondo alla pagina
                     {
                         barCode.TipoBarCode = "BARCODE_PROTOCOL";
                         barCode.Protocollo = valoreBarCode;
-                        boolResult.Add(barCode);
+                        barcodeValidi.Add(barCode);
                     }
 
                     if (Utils.scriviFileLog)
                     {
                         // Contains works by reference here, so it tells whether this very barcode
                         // object was accepted.
-                        if (boolResult.Contains(barCode))
+                        if (barcodeValidi.Contains(barCode))
                         {
                             Utils.scriviLog("SCANNER: Trovato Barcode: '" + valoreBarCode + "'");
                         }
@@ -595,7 +595,7 @@ namespace UrbiUpComponent
                     }
                 }
             }
-            return boolResult;
+            return barcodeValidi;
         }
 
 
@@ -868,8 +868,7 @@ namespace UrbiUpComponent
                         /*SALVA L'IMMAGINE IN UN FILE TEMPORANEO*/
                         String iter = primoAvvio ? "_" : "_" + (indiceUltimaPagina - 1).ToString();
 
-                        Bitmap imgIn = null;
-                        imgIn = (Bitmap)Image.FromStream(e.GetNativeImageStream());
+                        Bitmap imgIn = (Bitmap)Image.FromStream(e.GetNativeImageStream());
 
                         string path = cartellaImmaginiCorrente + "\\img" + iter + ".bmp";
                         try
@@ -905,8 +904,6 @@ namespace UrbiUpComponent
                         if (Operative_mode.Value.Equals(Scanner.OperativeMode.C.ToString()))
                         {
                             //Controllo codice a barre
-                            codiciABarre = null;
-
                             codiciABarre = rilevaELeggiBarCodeMultipliZXingArr(imgIn);
                             if (codiciABarre.Count == 0)
                             {
@@ -1154,18 +1151,17 @@ namespace UrbiUpComponent
         private void SalvataggioAlternativo(string operativeMode, string path, DataTransferredEventArgs e)
         {
             Utils.scriviLog("SalvataggioAlternativo immagine " + path);
-            Image imgTempWs = null;
-            imgTempWs = Image.FromStream(e.GetNativeImageStream());
+            Image immagine = Image.FromStream(e.GetNativeImageStream());
             try
             {
-                imgTempWs.Save(Utils.percorsoNativo(path), ImageFormat.Bmp);
+                immagine.Save(Utils.percorsoNativo(path), ImageFormat.Bmp);
             }
             catch (Exception ex)
             {
                 Utils.scriviLog("Fallito anche il salvataggio alternativo, errore: " + ex.Message);
                 Utils.scriviLog("Stack trace: " + ex.StackTrace);
             }
-            imgTempWs.Dispose();
+            immagine.Dispose();
         }
 
         /// <summary>
@@ -1424,9 +1420,9 @@ namespace UrbiUpComponent
         /// </summary>
         private void acquisisciBtn_Click(object sender, EventArgs e)
         {
-            thread2 = new System.Threading.Thread(new ThreadStart(AcquisizioneDocumento));
-            thread2.Name = "ThreadAcquisizione";
-            thread2.Start();
+            threadAcquisizione = new System.Threading.Thread(new ThreadStart(AcquisizioneDocumento));
+            threadAcquisizione.Name = "ThreadAcquisizione";
+            threadAcquisizione.Start();
             Thread.Sleep(1000);
         }
         private delegate void AcquisizioneDocDelegate();
@@ -1709,7 +1705,7 @@ namespace UrbiUpComponent
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void SaveButton_Click_1(object sender, EventArgs e)
+        private void SaveButton_Click(object sender, EventArgs e)
         {
             if (TopMostMessageBox.Show("Caricare i documenti acquisiti?", "Avviso", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
             {
@@ -1902,7 +1898,7 @@ namespace UrbiUpComponent
         /// The two quality controls mirror each other. ValueChanged fires only on an actual change,
         /// so the mirroring stops after one round.
         /// </summary>
-        private void barraQualita_Scroll(object sender, EventArgs e)
+        private void barraQualita_ValueChanged(object sender, EventArgs e)
         {
             qualitaUpDown.Value = barraQualita.Value;
         }
