@@ -175,7 +175,7 @@ namespace UrbiUpComponent.Scanner
                     if (memoryPolicy.Equals("disk"))
                     {
                         int k = 0;
-                        foreach (List<String> listaPathImg2 in listaListePathImg)
+                        foreach (List<String> pathDocumento in listaListePathImg)
                         {
                             //nel caso di proto a runtime non importa del mismatch
                             if (listaProto.Count > 0 && !listaProto.ElementAt(k).Equals(""))
@@ -193,7 +193,7 @@ namespace UrbiUpComponent.Scanner
                             // Convert.ToInt64 throws FormatException on an empty or non-numeric
                             // quality, which happens when neither the request nor the options file
                             // supplies a value.
-                            SaveAsTiffDisk(listaPathImg2, pathImmInUscita, Convert.ToInt64(quality));
+                            SaveAsTiffDisk(pathDocumento, pathImmInUscita, Convert.ToInt64(quality));
                             pathFinaleImmagini.Add(pathImmInUscita);
                             k += 1;
                         }
@@ -202,7 +202,7 @@ namespace UrbiUpComponent.Scanner
                     {
 
                         int k = 0;
-                        foreach (List<Image> listaImmagini2 in listaListeImg)
+                        foreach (List<Image> immaginiDocumento in listaListeImg)
                         {
                             //nel caso di proto a runtime non importa del mismatch
                             if (listaProto.Count > 0 && !(listaProto.ElementAt(k)).Equals(""))
@@ -215,7 +215,7 @@ namespace UrbiUpComponent.Scanner
                             }
 
                             verificaPercorsoInCartella(pathImmInUscita);
-                            SaveAsTiff(listaImmagini2, pathImmInUscita, Convert.ToInt64(quality));
+                            SaveAsTiff(immaginiDocumento, pathImmInUscita, Convert.ToInt64(quality));
                             pathFinaleImmagini.Add(pathImmInUscita);
                             k += 1;
                         }
@@ -230,7 +230,7 @@ namespace UrbiUpComponent.Scanner
                     if (memoryPolicy.Equals("disk"))
                     {
                         int k = 0;
-                        foreach (List<String> listaPathImg2 in listaListePathImg)
+                        foreach (List<String> pathDocumento in listaListePathImg)
                         {
                             //nel caso di proto a runtime non importa del mismatch
                             if (listaProto.Count > 0 && !listaProto.ElementAt(k).Equals(""))
@@ -243,7 +243,7 @@ namespace UrbiUpComponent.Scanner
                             }
 
                             verificaPercorsoInCartella(pathImmInUscita);
-                            SaveAsPdfDisk(listaPathImg2, pathImmInUscita, Convert.ToInt64(quality));
+                            SaveAsPdfDisk(pathDocumento, pathImmInUscita, Convert.ToInt64(quality));
                             pathFinaleImmagini.Add(pathImmInUscita);
                             k += 1;
                         }
@@ -252,7 +252,7 @@ namespace UrbiUpComponent.Scanner
                     {
 
                     int k = 0;
-                    foreach (List<Image> listaImmagini2 in listaListeImg)
+                    foreach (List<Image> immaginiDocumento in listaListeImg)
                     {
                         if (listaProto.Count > 0 && !listaProto.ElementAt(k).Equals(""))
                         {
@@ -265,7 +265,7 @@ namespace UrbiUpComponent.Scanner
                         
 
                         verificaPercorsoInCartella(pathImmInUscita);
-                        SaveAsPdf(listaImmagini2, pathImmInUscita, Convert.ToInt64(quality));
+                        SaveAsPdf(immaginiDocumento, pathImmInUscita, Convert.ToInt64(quality));
                         pathFinaleImmagini.Add(pathImmInUscita);
                         k += 1;
                         }
@@ -278,13 +278,13 @@ namespace UrbiUpComponent.Scanner
                     //salva PDFA
                     if (memoryPolicy.Equals("disk"))
                     {
-                        foreach (List<String> listaPathImg2 in listaListePathImg)
+                        foreach (List<String> pathDocumento in listaListePathImg)
                         {
-                            listaListeImg.Add(listaPathImg2.Select(p => Image.FromFile(Utils.percorsoNativo(p))).ToList());
+                            listaListeImg.Add(pathDocumento.Select(p => Image.FromFile(Utils.percorsoNativo(p))).ToList());
                         }
                     }
                     int k = 0;
-                    foreach (List<Image> listaImmagini2 in listaListeImg)
+                    foreach (List<Image> immaginiDocumento in listaListeImg)
                     {
                         //nel caso di proto a runtime non importa del mismatch
                         if (listaProto.Count > 0 && !listaProto.ElementAt(k).Equals(""))
@@ -297,7 +297,7 @@ namespace UrbiUpComponent.Scanner
                         }
 
                         verificaPercorsoInCartella(pathImmInUscita);
-                        SaveAsPdfA(listaImmagini2, pathImmInUscita);
+                        SaveAsPdfA(immaginiDocumento, pathImmInUscita);
                         pathFinaleImmagini.Add(pathImmInUscita);
                         k += 1;
                     }
@@ -357,39 +357,39 @@ namespace UrbiUpComponent.Scanner
         private void SaveAsTiff(List<Image> imgList, String pathSaveImg, long localQuality)
         {
             //prepare parameters
-            System.Drawing.Imaging.Encoder encoder = System.Drawing.Imaging.Encoder.SaveFlag;
-            System.Drawing.Imaging.Encoder encoder2 = System.Drawing.Imaging.Encoder.Quality;
+            System.Drawing.Imaging.Encoder encoderSalvataggio = System.Drawing.Imaging.Encoder.SaveFlag;
+            System.Drawing.Imaging.Encoder encoderQualita = System.Drawing.Imaging.Encoder.Quality;
             System.Drawing.Imaging.ImageCodecInfo info = GetEncoder(System.Drawing.Imaging.ImageFormat.Tiff);
             System.Drawing.Imaging.EncoderParameters parameters = new System.Drawing.Imaging.EncoderParameters(2);
 
             // MultiFrame on the first Save opens a multi-frame file that SaveAdd can extend.
             // Without it the file holds only the first page.
             parameters.Param[0] =
-               new System.Drawing.Imaging.EncoderParameter(encoder, (long)System.Drawing.Imaging.EncoderValue.MultiFrame);
-            parameters.Param[1] = new System.Drawing.Imaging.EncoderParameter(encoder2, localQuality);
+               new System.Drawing.Imaging.EncoderParameter(encoderSalvataggio, (long)System.Drawing.Imaging.EncoderValue.MultiFrame);
+            parameters.Param[1] = new System.Drawing.Imaging.EncoderParameter(encoderQualita, localQuality);
 
             //lets do it
-            Bitmap bitmap1 = (Bitmap)imgList.ElementAt(0);
-            bitmap1.Save(Utils.percorsoNativo(pathSaveImg), info, parameters);
+            Bitmap primaPagina = (Bitmap)imgList.ElementAt(0);
+            primaPagina.Save(Utils.percorsoNativo(pathSaveImg), info, parameters);
 
-            //change parameters (in the encoder its saveflag now)
+            //change parameters (in the encoderSalvataggio its saveflag now)
             parameters.Param[0] = new
-            System.Drawing.Imaging.EncoderParameter(encoder, (long)System.Drawing.Imaging.EncoderValue.FrameDimensionPage);
-            parameters.Param[1] = new System.Drawing.Imaging.EncoderParameter(encoder2, localQuality);
+            System.Drawing.Imaging.EncoderParameter(encoderSalvataggio, (long)System.Drawing.Imaging.EncoderValue.FrameDimensionPage);
+            parameters.Param[1] = new System.Drawing.Imaging.EncoderParameter(encoderQualita, localQuality);
 
             // The loop starts at 1 because image 0 already holds frame 0.
             for(int j = 1; j < imgList.Count; j++)
             {
                 //add the rest of the files
-                Bitmap bitmap4 = (Bitmap)imgList.ElementAt(j);
-                bitmap1.SaveAdd(bitmap4, parameters);
+                Bitmap pagina = (Bitmap)imgList.ElementAt(j);
+                primaPagina.SaveAdd(pagina, parameters);
             }
 
             // Flush closes the multi-frame file. Without it the file stays locked and incomplete.
-            parameters.Param[0] = new System.Drawing.Imaging.EncoderParameter(encoder, (long)System.Drawing.Imaging.EncoderValue.Flush);
+            parameters.Param[0] = new System.Drawing.Imaging.EncoderParameter(encoderSalvataggio, (long)System.Drawing.Imaging.EncoderValue.Flush);
 
             // The in-memory images are not disposed here; the caller keeps ownership of them.
-            bitmap1.SaveAdd(parameters);
+            primaPagina.SaveAdd(parameters);
         }
 
         /// <summary>
@@ -399,13 +399,11 @@ namespace UrbiUpComponent.Scanner
         private void SaveAsPdf(List<Image> imgList, String pathSaveImg, long localQuality)
         {
             System.Drawing.Imaging.ImageCodecInfo jpgInfo = GetEncoder(System.Drawing.Imaging.ImageFormat.Jpeg);
-            System.Drawing.Imaging.Encoder myEncoder = System.Drawing.Imaging.Encoder.Quality;
-            System.Drawing.Imaging.EncoderParameters myEncoderParameters = new System.Drawing.Imaging.EncoderParameters(1);
-            EncoderParameter myEncoderParameter = new EncoderParameter(myEncoder, localQuality);
-            myEncoderParameters.Param[0] = myEncoderParameter;
+            System.Drawing.Imaging.EncoderParameters parametriJpg = new System.Drawing.Imaging.EncoderParameters(1);
+            parametriJpg.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, localQuality);
 
             //create an empty list of each individual jpg image
-            string[] tablePage = new string[imgList.Count];//tablePage size=imgList.Count
+            string[] jpgTemporanei = new string[imgList.Count];//jpgTemporanei size=imgList.Count
 
             using (PdfDocument document = new PdfDocument())
             {
@@ -422,7 +420,7 @@ namespace UrbiUpComponent.Scanner
                     string filename = CartellaImmaginiCorrente + "\\immagine_" + k + ".jpg";
 
                     //save jpg within the list
-                    img.Save(Utils.percorsoNativo(filename), jpgInfo, myEncoderParameters);
+                    img.Save(Utils.percorsoNativo(filename), jpgInfo, parametriJpg);
                     // The PDF reads the JPEG back from disk, so it must be saved and closed before
                     // this call.
                     XImage tmp = XImage.FromFile(filename);
@@ -436,7 +434,7 @@ namespace UrbiUpComponent.Scanner
                     img.Dispose();
                     tmp.Dispose();
 
-                    tablePage[k] = filename;
+                    jpgTemporanei[k] = filename;
 
                     k += 1;
                 }
@@ -447,7 +445,7 @@ namespace UrbiUpComponent.Scanner
             }
 
             //after savenig the pdf, delete all the "cache" images named like: immagine_k.jpg
-            foreach (string del in tablePage)
+            foreach (string del in jpgTemporanei)
             {
                 Utils.cancellaFile(del);
             }
@@ -497,37 +495,37 @@ namespace UrbiUpComponent.Scanner
             }
 
             //prepare parameters
-            System.Drawing.Imaging.Encoder encoder = System.Drawing.Imaging.Encoder.SaveFlag;
-            System.Drawing.Imaging.Encoder encoder2 = System.Drawing.Imaging.Encoder.Quality;
+            System.Drawing.Imaging.Encoder encoderSalvataggio = System.Drawing.Imaging.Encoder.SaveFlag;
+            System.Drawing.Imaging.Encoder encoderQualita = System.Drawing.Imaging.Encoder.Quality;
             System.Drawing.Imaging.ImageCodecInfo info = GetEncoder(System.Drawing.Imaging.ImageFormat.Tiff);
             System.Drawing.Imaging.EncoderParameters parameters = new System.Drawing.Imaging.EncoderParameters(2);
 
             parameters.Param[0] =
-               new System.Drawing.Imaging.EncoderParameter(encoder, (long)System.Drawing.Imaging.EncoderValue.MultiFrame);
-            parameters.Param[1] = new System.Drawing.Imaging.EncoderParameter(encoder2, localQuality);
+               new System.Drawing.Imaging.EncoderParameter(encoderSalvataggio, (long)System.Drawing.Imaging.EncoderValue.MultiFrame);
+            parameters.Param[1] = new System.Drawing.Imaging.EncoderParameter(encoderQualita, localQuality);
 
             //lets do it
-            Bitmap bitmap1 = (Bitmap)Image.FromFile(Utils.percorsoNativo(imgList.ElementAt(0)));
-            bitmap1.Save(Utils.percorsoNativo(pathSaveImg), info, parameters);
+            Bitmap primaPagina = (Bitmap)Image.FromFile(Utils.percorsoNativo(imgList.ElementAt(0)));
+            primaPagina.Save(Utils.percorsoNativo(pathSaveImg), info, parameters);
 
-            //change parameters (in the encoder its saveflag now)
+            //change parameters (in the encoderSalvataggio its saveflag now)
             parameters.Param[0] = new
-            System.Drawing.Imaging.EncoderParameter(encoder, (long)System.Drawing.Imaging.EncoderValue.FrameDimensionPage);
-            parameters.Param[1] = new System.Drawing.Imaging.EncoderParameter(encoder2, localQuality);
+            System.Drawing.Imaging.EncoderParameter(encoderSalvataggio, (long)System.Drawing.Imaging.EncoderValue.FrameDimensionPage);
+            parameters.Param[1] = new System.Drawing.Imaging.EncoderParameter(encoderQualita, localQuality);
 
             for (int j = 1; j < imgList.Count; j++)
             {
                 //add the rest of the files
-                Bitmap bitmap4 = (Bitmap)Image.FromFile(Utils.percorsoNativo(imgList.ElementAt(j)));
-                bitmap1.SaveAdd(bitmap4, parameters);
-                bitmap4.Dispose();
+                Bitmap pagina = (Bitmap)Image.FromFile(Utils.percorsoNativo(imgList.ElementAt(j)));
+                primaPagina.SaveAdd(pagina, parameters);
+                pagina.Dispose();
             }
 
-            parameters.Param[0] = new System.Drawing.Imaging.EncoderParameter(encoder, (long)System.Drawing.Imaging.EncoderValue.Flush);
+            parameters.Param[0] = new System.Drawing.Imaging.EncoderParameter(encoderSalvataggio, (long)System.Drawing.Imaging.EncoderValue.Flush);
 
-            bitmap1.SaveAdd(parameters);
+            primaPagina.SaveAdd(parameters);
             // Disposing after Flush releases both the output TIFF and the first source file.
-            bitmap1.Dispose();
+            primaPagina.Dispose();
         }
 
         /// <summary>
@@ -581,13 +579,11 @@ namespace UrbiUpComponent.Scanner
             Utils.scriviLog("Salvataggio PDF");
             
             System.Drawing.Imaging.ImageCodecInfo jpgInfo = GetEncoder(System.Drawing.Imaging.ImageFormat.Jpeg);
-            System.Drawing.Imaging.Encoder myEncoder = System.Drawing.Imaging.Encoder.Quality;
-            System.Drawing.Imaging.EncoderParameters myEncoderParameters = new System.Drawing.Imaging.EncoderParameters(1);
-            EncoderParameter myEncoderParameter = new EncoderParameter(myEncoder, localQuality);
-            myEncoderParameters.Param[0] = myEncoderParameter;
+            System.Drawing.Imaging.EncoderParameters parametriJpg = new System.Drawing.Imaging.EncoderParameters(1);
+            parametriJpg.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, localQuality);
 
             //create an empty list of each individual image
-            string[] tablePage = new string[imgList.Count];//tablePage size=imgList.Count    
+            string[] jpgTemporanei = new string[imgList.Count];//jpgTemporanei size=imgList.Count    
 
             using (PdfDocument document = new PdfDocument())
             {
@@ -602,7 +598,7 @@ namespace UrbiUpComponent.Scanner
                     string filename = CartellaImmaginiCorrente + "\\immagine_" + k + ".jpg";
 
                     //save jpg within the list
-                    img.Save(Utils.percorsoNativo(filename), jpgInfo, myEncoderParameters);
+                    img.Save(Utils.percorsoNativo(filename), jpgInfo, parametriJpg);
                     XImage tmp = XImage.FromFile(filename);
 
                     // get an XGraphics object for drawing
@@ -612,7 +608,7 @@ namespace UrbiUpComponent.Scanner
                     img.Dispose();
                     tmp.Dispose();
 
-                    tablePage[k] = filename;
+                    jpgTemporanei[k] = filename;
 
                     k += 1;
                 }
@@ -621,7 +617,7 @@ namespace UrbiUpComponent.Scanner
             }
 
             //after savenig the pdf, delete all the "cache" images named like: immagine_k.jpg
-            foreach (string del in tablePage)
+            foreach (string del in jpgTemporanei)
             {
                 Utils.cancellaFile(del);
             }
