@@ -61,15 +61,15 @@ namespace UrbiUpComponent.Scanner
                     Utils.scriviLog("[7]");
 
                 }
-                catch (TwainException e1)
+                catch (TwainException e)
                 {
-                    if (Utils.scriviFileLog) Utils.scriviLog("Errore durante l'inizializzazione del componente scanner (1) " + e1.StackTrace);
+                    if (Utils.scriviFileLog) Utils.scriviLog("Errore durante l'inizializzazione del componente scanner (1) " + e.StackTrace);
                     erroreScanner = true;
                     this.Close();
                 }
-                catch (NullReferenceException e2)
+                catch (NullReferenceException e)
                 {
-                    Utils.scriviLog("Errore NullReferenceException " + e2.StackTrace);
+                    Utils.scriviLog("Errore NullReferenceException " + e.StackTrace);
                     erroreScanner = true;
                 }
 
@@ -102,9 +102,9 @@ namespace UrbiUpComponent.Scanner
                         Utils.scriviLog("[10]");
 
                     }
-                    catch (TwainException e3)
+                    catch (TwainException e)
                     {
-                        if (Utils.scriviFileLog) Utils.scriviLog("Errore durante l'inizializzazione del componente scanner (2) " + e3.StackTrace);
+                        if (Utils.scriviFileLog) Utils.scriviLog("Errore durante l'inizializzazione del componente scanner (2) " + e.StackTrace);
                         erroreScanner = true;
                     }
 
@@ -116,9 +116,9 @@ namespace UrbiUpComponent.Scanner
                 }
 
             }
-            catch (Exception e4)
+            catch (Exception e)
             {
-                cu.Errore = "Errore FormScansione: " + e4.Message + " - " + e4.StackTrace;
+                cu.Errore = "Errore FormScansione: " + e.Message + " - " + e.StackTrace;
                 cu.Messaggio = "Errore generico nell'inizializzazione del componente scanner!";
                 erroreScanner = true;
             }

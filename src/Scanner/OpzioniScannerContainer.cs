@@ -100,66 +100,61 @@ namespace UrbiUpComponent.Scanner
                 if (new FileInfo(Utils.cartellaBase + fileConfigurazione).Exists)
                 {
                     StreamReader s = new StreamReader(Utils.cartellaBase + fileConfigurazione);
-                    string usefulT;
+                    string riga;
                     // Later lines override earlier ones for the same key.
-                    while ((usefulT = s.ReadLine()) != null)
+                    while ((riga = s.ReadLine()) != null)
                     {
                         // Contains matches the key anywhere in the line, and only the first
                         // matching branch runs. The branch order therefore decides which key a
                         // line is read as.
-                        if (usefulT.Contains("NomeScanner="))
+                        if (riga.Contains("NomeScanner="))
                         {
                             // Split('=')[1] takes the text only up to the next '=', so a value
                             // that contains '=' is cut short. The matched key guarantees there is
                             // at least one '='.
-                            string scan = usefulT.Split('=')[1];
-                            this.Scanner = scan;
+                            this.Scanner = riga.Split('=')[1];
                         }
-                        else if (usefulT.Contains("UsaADF="))
+                        else if (riga.Contains("UsaADF="))
                         {
                             // Only the exact lowercase "true" enables the option. "True", "1" or
                             // any other text turns it off.
-                            if (usefulT.Split('=')[1] == "true")
+                            if (riga.Split('=')[1] == "true")
                                 UseAdf = true;
                             else
                                 UseAdf = false;
                         }
-                        else if (usefulT.Contains("UsaDuplex="))
+                        else if (riga.Contains("UsaDuplex="))
                         {
-                            if (usefulT.Split('=')[1] == "true")
+                            if (riga.Split('=')[1] == "true")
                                 UseDuplex = true;
                             else
                                 UseDuplex = false;
                         }
-                        else if (usefulT.Contains("Colore="))
+                        else if (riga.Contains("Colore="))
                         {
                             // Any text is accepted as it is, with no check that it is a known
                             // colour mode.
-                            string colore = usefulT.Split('=')[1];
-                            this.Colore = colore;
+                            this.Colore = riga.Split('=')[1];
                         }
-                        else if (usefulT.Contains("Risoluzione="))
+                        else if (riga.Contains("Risoluzione="))
                         {
                             // Kept as a string; it is not checked for being a number.
-                            string risoluzione = usefulT.Split('=')[1];
-                            this.Risoluzione = risoluzione;
+                            this.Risoluzione = riga.Split('=')[1];
                         }
-                        else if (usefulT.Contains("MostraAvanzamento="))
+                        else if (riga.Contains("MostraAvanzamento="))
                         {
-                            if (usefulT.Split('=')[1] == "true")
+                            if (riga.Split('=')[1] == "true")
                                 ShowInProgress = true;
                             else
                                 ShowInProgress = false;
                         }
-                        else if (usefulT.Contains("Formato="))
+                        else if (riga.Contains("Formato="))
                         {
-                            string formato = usefulT.Split('=')[1];
-                            this.Formato = formato;
+                            this.Formato = riga.Split('=')[1];
                         }
-                        else if (usefulT.Contains("Qualita="))
+                        else if (riga.Contains("Qualita="))
                         {
-                            string qualita = usefulT.Split('=')[1];
-                            this.Qualita = qualita;
+                            this.Qualita = riga.Split('=')[1];
                         }
 
 
