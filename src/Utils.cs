@@ -26,7 +26,7 @@ namespace UrbiUpComponent
         public static bool IsOpened(string extension)
         {
             Process[] isOpen = null;
-            FileInfo file2 = null;
+            FileInfo fileEseguibile = null;
             string esc = "";
             string[] splittedStr;
 
@@ -45,9 +45,9 @@ namespace UrbiUpComponent
                     // si verifica se l'applicazione relativa è in esecuzione
                     if (File.Exists(esc))
                     {
-                        file2 = new FileInfo(esc);
+                        fileEseguibile = new FileInfo(esc);
 
-                        isOpen = Process.GetProcessesByName(file2.Name.Substring(0, file2.Name.Length - file2.Extension.Length));
+                        isOpen = Process.GetProcessesByName(fileEseguibile.Name.Substring(0, fileEseguibile.Name.Length - fileEseguibile.Extension.Length));
                         foreach (Process p in isOpen)
                         {
                             if (Utils.utenteUrbiUpEsistente())
@@ -112,7 +112,7 @@ namespace UrbiUpComponent
         {
             Process[] isOpen = null;
 
-            FileInfo file2 = null;
+            FileInfo fileEseguibile = null;
             string esc = "";
             string[] splittedStr;
 
@@ -131,9 +131,9 @@ namespace UrbiUpComponent
                     // si verifica se l'applicazione relativa è in esecuzione
                     if (File.Exists(esc))
                     {
-                        file2 = new FileInfo(esc);
+                        fileEseguibile = new FileInfo(esc);
 
-                        isOpen = Process.GetProcessesByName(file2.Name.Substring(0, file2.Name.Length - file2.Extension.Length));
+                        isOpen = Process.GetProcessesByName(fileEseguibile.Name.Substring(0, fileEseguibile.Name.Length - fileEseguibile.Extension.Length));
                         foreach (Process p in isOpen)
                         {
                             return true;

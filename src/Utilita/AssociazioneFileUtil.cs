@@ -47,22 +47,21 @@ namespace UrbiUpComponent.Utilita
                     return null;
                 }
 
-                StreamReader charge = null;
-                charge = new StreamReader(Utils.cartellaBase + fileAssociazioni);
+                StreamReader lettura = new StreamReader(Utils.cartellaBase + fileAssociazioni);
 
-                while (!charge.EndOfStream)
+                while (!lettura.EndOfStream)
                 {
                     try
                     {
                         // Example line: "pdf;C:\app\reader.exe". A line without ';' throws here
                         // and is skipped.
-                        String[] assoce = charge.ReadLine().Split(';');
+                        String[] campi = lettura.ReadLine().Split(';');
                         // Entries whose program file no longer exists are dropped.
-                        if (new FileInfo(assoce[1]).Exists)
+                        if (new FileInfo(campi[1]).Exists)
                         {
                             // Keys are stored lowercase. A duplicate extension throws in Add and
                             // is skipped, so the first line for an extension wins.
-                            dictEstEse.Add(assoce[0].ToLower(), assoce[1]);
+                            dictEstEse.Add(campi[0].ToLower(), campi[1]);
                         }
 
                     }
@@ -71,7 +70,7 @@ namespace UrbiUpComponent.Utilita
 
                     }
                 }
-                charge.Close();
+                lettura.Close();
                 return dictEstEse;
             }
             catch (Exception ex)
