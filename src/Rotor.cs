@@ -43,13 +43,12 @@ namespace UrbiUpComponent
 
         private static int advance_rotor_if_necessary(int i)
         {
-            int alphabet_len = 26;
             int rpi = rotor_array.position[i];
 
             if (i == 0)
             {
                 rotor_array.position[0]++;
-                rotor_array.position[0] %= (char)alphabet_len;
+                rotor_array.position[0] %= (char)ALPHABET_LEN;
                 return rotor_array.advance[i, rpi];
 
             }
@@ -59,7 +58,7 @@ namespace UrbiUpComponent
                 if (rc != 0)
                 {
                     rotor_array.position[i] += (char)rc;
-                    rotor_array.position[i] %= (char)alphabet_len;
+                    rotor_array.position[i] %= (char)ALPHABET_LEN;
                     return rotor_array.advance[i, rpi];
                 }
                 else
@@ -83,11 +82,11 @@ namespace UrbiUpComponent
             int i;          //contatore principale
             int j;
 
-            Char[] texT = stringX.ToCharArray();     //have to convert since 'string' objects are immutable
+            Char[] text = stringX.ToCharArray();     //have to convert since 'string' objects are immutable
 
 
-            rotor_array.advance = new char[NUM_YACC, 26];
-            rotor_array.map = new char[NUM_YACC, 26];
+            rotor_array.advance = new char[NUM_YACC, ALPHABET_LEN];
+            rotor_array.map = new char[NUM_YACC, ALPHABET_LEN];
             rotor_array.position = new char[NUM_YACC];
             rotor_array.id = new char[NUM_YACC];
 
@@ -98,7 +97,7 @@ namespace UrbiUpComponent
             rotor_array.id[3] = '3';
 
 
-            for (i = 0; i < 26; i++)
+            for (i = 0; i < ALPHABET_LEN; i++)
             {
                 rotor_array.map[0, i] = "WGMKRUYTBZHCNXFDJLPEVOAQSI"[i];
                 rotor_array.map[1, i] = "IOHCFPTVMGDAZJYUWKXRLNQSBE"[i];
@@ -133,7 +132,7 @@ namespace UrbiUpComponent
 
             if (decrypt == 1)
             {
-                Char[] mtemp = new char[26];
+                Char[] mtemp = new char[ALPHABET_LEN];
 
                 for (i = 0; i < NUM_YACC; i++)
                 {
@@ -160,9 +159,9 @@ namespace UrbiUpComponent
             }   //end if
 
 
-            for (int pi = 0; pi < texT.Length; pi++)
+            for (int pi = 0; pi < text.Length; pi++)
             {
-                c = texT[pi];
+                c = text[pi];
                 if (isalpha(c))
                 {
                     c = (char)l2n(c);
@@ -199,10 +198,10 @@ namespace UrbiUpComponent
                     advance_rotor_if_necessary(NUM_YACC - 1);
 
                 }
-                texT[pi] = c;
+                text[pi] = c;
             }
 
-            return new String(texT);
+            return new String(text);
         }
 
         private static bool isalpha(char c)
