@@ -20,8 +20,8 @@ namespace OffLine.Installer
     {
         public InstallerClass()
         {
-            this.Committed += new InstallEventHandler(MyInstaller_Committed);
-            this.BeforeUninstall += new InstallEventHandler(MyUninstall);
+            this.Committed += new InstallEventHandler(InstallerClass_Committed);
+            this.BeforeUninstall += new InstallEventHandler(InstallerClass_BeforeUninstall);
         }
 
         protected override void OnBeforeInstall(IDictionary savedState)
@@ -50,7 +50,7 @@ namespace OffLine.Installer
             base.OnBeforeInstall(savedState);
         }
 
-        private void MyInstaller_Committing(object sender, InstallEventArgs e)
+        private void InstallerClass_Committing(object sender, InstallEventArgs e)
         {
         }
 
@@ -58,7 +58,7 @@ namespace OffLine.Installer
         /// Handles BeforeUninstall, so it runs while the installed files, including the helper
         /// programs and the certificate file, are still on disk.
         /// </summary>
-        private void MyUninstall(object sender, InstallEventArgs e)
+        private void InstallerClass_BeforeUninstall(object sender, InstallEventArgs e)
         {
             if (Process.GetProcessesByName("UrbiUp").Length > 0)
                 {
@@ -143,7 +143,7 @@ namespace OffLine.Installer
         /// Runs on Committed, after every file is in place, because the helper and the .cer file
         /// are read from the install folder.
         /// </summary>
-        private void MyInstaller_Committed(object sender, InstallEventArgs e)
+        private void InstallerClass_Committed(object sender, InstallEventArgs e)
         {
   
             // Account errors are shown to the user but never thrown, so the certificate step below
@@ -362,8 +362,8 @@ namespace OffLine.Installer
                 //Ignora errore
             }
 
-            // This is the same folder that MyUninstall deletes, so its absence after an uninstall
-            // forces creation again.
+            // This is the same folder that InstallerClass_BeforeUninstall deletes, so its absence
+            // after an uninstall forces creation again.
             DirectoryInfo cartella = new DirectoryInfo(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\UrbiUpTmp\");
 
             if (utenteEsistente && cartella.Exists)
