@@ -231,7 +231,7 @@ namespace UrbiUpComponent.FontiEsterne
                 {
                     pi.file = f;
                     pi.parametriPost = new List<KeyValuePair<string, string>>();
-                    Dictionary<string, string> par = new Dictionary<string, string>();
+                    Dictionary<string, string> par;
                     // If the file has no metadata entry, par becomes null and the loop below
                     // throws, outside the try.
                     d.metadati.TryGetValue(f.FullName, out par);

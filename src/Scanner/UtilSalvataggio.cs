@@ -1003,12 +1003,11 @@ namespace UrbiUpComponent.Scanner
             finestraavanzamento.startThread();
             finestraavanzamento.impostaMassimo(1, "Attendere. Caricamento documenti in corso...");
             
-            String tipologia = "";
+            String tipologia = "scanOldZScanner";
             int indiceDocumenti = 0;
             // Cover-page protocol mode adds the protocol flags to each request and expects an
             // STTHREAD value in each response.
             Boolean serialProto = parametriHttpIn.Get("operative_mode").Value.Equals("multi_document_cover");
-            tipologia = "scanOldZScanner";
 
             FormPrincipale.padeditDocFisi padeditDocMemorizza = new FormPrincipale.padeditDocFisi();
             

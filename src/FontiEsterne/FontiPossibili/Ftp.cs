@@ -91,8 +91,7 @@ namespace UrbiUpComponent.FontiEsterne.FontiPossibili
             try
             {
                 FileStream FileStreamLocal = new FileStream(tempFile, FileMode.Create);
-                FtpWebRequest FTPRequest;
-                FTPRequest = (FtpWebRequest)FtpWebRequest.Create(new Uri("ftp://" + Parametri.serverHost + "/" + Parametri.serverFolder + pathFileFTP + "/" + nomeFileFTP));
+                FtpWebRequest FTPRequest = (FtpWebRequest)FtpWebRequest.Create(new Uri("ftp://" + Parametri.serverHost + "/" + Parametri.serverFolder + pathFileFTP + "/" + nomeFileFTP));
                 FTPRequest.Method = System.Net.WebRequestMethods.Ftp.DownloadFile;
                 FTPRequest.UseBinary = true;
                 FTPRequest.Credentials = new NetworkCredential(Parametri.serverUser, Parametri.serverPassword);

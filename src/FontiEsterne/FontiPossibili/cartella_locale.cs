@@ -148,8 +148,7 @@ namespace UrbiUpComponent.FontiEsterne.FontiPossibili
             string uidmail = "";
             string oggettoMail = "";
             string idFonte = Parametri.idFonte;
-            string dataRicezione = "";
-            dataRicezione = f.CreationTime.ToShortDateString();
+            string dataRicezione = f.CreationTime.ToShortDateString();
             res.Add("PRCORE_MitNome", mittente);
             res.Add("PRCORE_MitTelefono", mittenteMobile);
             res.Add("PRCORE_MitEmail", mittenteEmail);
