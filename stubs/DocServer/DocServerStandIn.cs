@@ -1,6 +1,6 @@
 // Stand-in for the remote document server, which can't be had here.
 // A small HttpListener server: HTTP Basic check, multipart/form-data upload, numbered storage,
-// XML answers as agreed in PROJECT.md ("Agreed protocol: the document server").
+// XML answers in the form the client reads from the real server (see README).
 using System;
 using System.Collections.Generic;
 using System.IO;
